@@ -1,0 +1,16 @@
+namespace SOLNOTEC.BaseClass.EntityModel
+{
+    using global::SOLNOTEC.Support;
+    /// <summary>
+    /// Unknown is 0, the value of an unassigned state.
+    /// </summary>
+    [SOLNOTECApi("batteryInformation:BatteryState")]
+    public enum SOLNOTECBatteryInformationBatteryState
+    {
+        Unknown,
+        Missing,
+        Good,
+        Low,
+        Critical,
+    }
+}

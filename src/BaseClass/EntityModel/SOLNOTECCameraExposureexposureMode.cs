@@ -1,0 +1,20 @@
+namespace SOLNOTEC.BaseClass.EntityModel
+{
+    using global::SOLNOTEC.Support;
+    /// <summary>
+    /// FullAuto is 0, so an unassigned mode reads as FullAuto.
+    /// </summary>
+    [SOLNOTECApi("cameraExposure:ExposureMode")]
+    public enum SOLNOTECCameraExposureExposureMode
+    {
+        FullAuto,
+        Manual,
+        ShutterPriority,
+        IrisPriority,
+        GainPriority,
+        IrisAuto,
+        ShutterAuto,
+        GainAuto,
+        Bright,
+    }
+}

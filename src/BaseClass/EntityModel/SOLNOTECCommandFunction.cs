@@ -1,0 +1,14 @@
+namespace SOLNOTEC.BaseClass.EntityModel
+{
+    using global::SOLNOTEC.Support;
+    /// <summary>
+    /// Pulse is 0, so an unassigned function reads as Pulse.
+    /// </summary>
+    [SOLNOTECApi("crestron:CommandFunction")]
+    public enum SOLNOTECCommandFunction
+    {
+        Pulse,
+        High,
+        Low,
+    }
+}

@@ -1,0 +1,15 @@
+namespace SOLNOTEC.BaseClass.EntityModel
+{
+    using global::SOLNOTEC.Support;
+    /// <summary>
+    /// Same member order as SOLNOTECPowerState, so the numeric values line up.
+    /// </summary>
+    [SOLNOTECApi("devicePower:State")]
+    public enum SOLNOTECDevicePowerState
+    {
+        Off,
+        PoweringOn,
+        On,
+        PoweringOff,
+    }
+}

@@ -1,0 +1,15 @@
+namespace SOLNOTEC.BaseClass.EntityModel
+{
+    using global::SOLNOTEC.Support;
+    /// <summary>
+    /// Unknown is 0, the value of an unassigned severity.
+    /// </summary>
+    [SOLNOTECApi("errorIndicator:DeviceErrorCodeSeverity")]
+    public enum SOLNOTECErrorIndicatorDeviceErrorCodeSeverity
+    {
+        Unknown,
+        Error,
+        Warning,
+        Info,
+    }
+}

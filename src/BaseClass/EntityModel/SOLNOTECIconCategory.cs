@@ -1,0 +1,13 @@
+namespace SOLNOTEC.BaseClass.EntityModel
+{
+    using global::SOLNOTEC.Support;
+    /// <summary>
+    /// Light is 0, so an unassigned category reads as Light.
+    /// </summary>
+    [SOLNOTECApi("crestron:IconCategory")]
+    public enum SOLNOTECIconCategory
+    {
+        Light,
+        Dark,
+    }
+}

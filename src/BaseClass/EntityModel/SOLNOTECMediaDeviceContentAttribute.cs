@@ -1,0 +1,16 @@
+namespace SOLNOTEC.BaseClass.EntityModel
+{
+    using global::SOLNOTEC.Support;
+    /// <summary>
+    /// Video is 0, so an unassigned attribute reads as Video.
+    /// </summary>
+    [SOLNOTECApi("mediaDevice:ContentAttribute")]
+    public enum SOLNOTECMediaDeviceContentAttribute
+    {
+        Video,
+        Audio,
+        StereoAudio,
+        MultichannelAudio,
+        MultichannelAudioDownmix,
+    }
+}

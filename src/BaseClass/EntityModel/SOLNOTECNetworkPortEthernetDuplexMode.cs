@@ -1,0 +1,13 @@
+namespace SOLNOTEC.BaseClass.EntityModel
+{
+    using global::SOLNOTEC.Support;
+    /// <summary>
+    /// Half is 0, so an unassigned duplex mode reads as Half.
+    /// </summary>
+    [SOLNOTECApi("networkPort:EthernetDuplexMode")]
+    public enum SOLNOTECNetworkPortEthernetDuplexMode
+    {
+        Half,
+        Full,
+    }
+}

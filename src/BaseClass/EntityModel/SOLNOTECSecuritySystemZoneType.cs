@@ -1,0 +1,16 @@
+namespace SOLNOTEC.BaseClass.EntityModel
+{
+    using global::SOLNOTEC.Support;
+    /// <summary>
+    /// Door is 0, so an unassigned zone type reads as Door.
+    /// </summary>
+    [SOLNOTECApi("securitySystemZone:Type")]
+    public enum SOLNOTECSecuritySystemZoneType
+    {
+        Door,
+        Window,
+        Motion,
+        Contact,
+        Other,
+    }
+}

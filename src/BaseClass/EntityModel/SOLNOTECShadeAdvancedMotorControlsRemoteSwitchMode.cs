@@ -1,0 +1,13 @@
+namespace SOLNOTEC.BaseClass.EntityModel
+{
+    using global::SOLNOTEC.Support;
+    /// <summary>
+    /// Latched is 0, so an unassigned mode reads as Latched.
+    /// </summary>
+    [SOLNOTECApi("shadeAdvancedMotorControls:RemoteSwitchMode")]
+    public enum SOLNOTECShadeAdvancedMotorControlsRemoteSwitchMode
+    {
+        Latched,
+        Momentary,
+    }
+}

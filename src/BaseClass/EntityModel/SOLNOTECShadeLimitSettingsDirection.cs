@@ -1,0 +1,13 @@
+namespace SOLNOTEC.BaseClass.EntityModel
+{
+    using global::SOLNOTEC.Support;
+    /// <summary>
+    /// Clockwise is 0, so an unassigned direction reads as Clockwise.
+    /// </summary>
+    [SOLNOTECApi("shadeLimitSettings:Direction")]
+    public enum SOLNOTECShadeLimitSettingsDirection
+    {
+        Clockwise,
+        Counterclockwise,
+    }
+}

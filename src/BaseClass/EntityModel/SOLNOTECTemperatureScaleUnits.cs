@@ -1,0 +1,13 @@
+namespace SOLNOTEC.BaseClass.EntityModel
+{
+    using global::SOLNOTEC.Support;
+    /// <summary>
+    /// Celsius is 0, so an unassigned scale reads as Celsius.
+    /// </summary>
+    [SOLNOTECApi("crestron:TemperatureScaleUnits")]
+    public enum SOLNOTECTemperatureScaleUnits
+    {
+        Celsius,
+        Fahrenheit,
+    }
+}

@@ -1,0 +1,18 @@
+namespace SOLNOTEC.BaseClass
+{
+    using global::SOLNOTEC.Support;
+    /// <summary>
+    /// unknown is 0, so an unassigned status reads as unknown.
+    /// </summary>
+    public enum SOLNOTECApplianceStatus
+    {
+        unknown,
+        off,
+        idle,
+        running,
+        paused,
+        delayed,
+        finished,
+        offline,
+    }
+}

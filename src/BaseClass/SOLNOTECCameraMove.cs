@@ -1,0 +1,24 @@
+namespace SOLNOTEC.BaseClass
+{
+    using global::SOLNOTEC.Support;
+    /// <summary>
+    /// left is 0, so an unassigned move reads as left.
+    /// </summary>
+    public enum SOLNOTECCameraMove
+    {
+        left,
+        right,
+        up,
+        down,
+        upLeft,
+        upRight,
+        downLeft,
+        downRight,
+        zoomIn,
+        zoomOut,
+        focusCloser,
+        focusFarther,
+        brightnessUp,
+        brightnessDown,
+    }
+}

@@ -1,0 +1,16 @@
+namespace SOLNOTEC.BaseClass
+{
+    using global::SOLNOTEC.Support;
+    /// <summary>
+    /// unknown is 0, the value of an unassigned category.
+    /// </summary>
+    public enum SOLNOTECCoverCat
+    {
+        unknown,
+        shade,
+        curtain,
+        garagedoor,
+        door,
+        gate,
+    }
+}

@@ -1,0 +1,17 @@
+namespace SOLNOTEC.BaseClass
+{
+    using global::SOLNOTEC.Support;
+    /// <summary>
+    /// unknown is 0, so an unassigned status reads as unknown.
+    /// </summary>
+    public enum SOLNOTECGeneratorStatus
+    {
+        unknown,
+        ready,
+        running,
+        exercising,
+        warning,
+        stopped,
+        offline,
+    }
+}

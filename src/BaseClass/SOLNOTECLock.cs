@@ -1,0 +1,24 @@
+namespace SOLNOTEC.BaseClass
+{
+    using global::SOLNOTEC.Support;
+    /// <summary>
+    /// always is 0, and none is 0 in SOLNOTECLockError.
+    /// </summary>
+    public enum SOLNOTECLockAccess
+    {
+        always,
+        weekly,
+        weeklyWithDuration,
+        temporary,
+    }
+    public enum SOLNOTECLockError
+    {
+        none,
+        timedOut,
+        invalidPin,
+        duplicatePin,
+        maxUserLimitReached,
+        userNotFound,
+        other,
+    }
+}

@@ -1,0 +1,14 @@
+namespace SOLNOTEC.BaseClass
+{
+    using global::SOLNOTEC.Support;
+    /// <summary>
+    /// stopped is 0, so an unassigned state reads as stopped.
+    /// </summary>
+    public enum SOLNOTECMediaPlayerState
+    {
+        stopped,
+        playing,
+        paused,
+        buffering,
+    }
+}

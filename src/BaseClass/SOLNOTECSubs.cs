@@ -1,0 +1,23 @@
+namespace SOLNOTEC.BaseClass
+{
+    using global::SOLNOTEC.Support;
+    /// <summary>
+    /// unknown and off are 0; SOLNOTECPowerState matches SOLNOTECDevicePowerState's order.
+    /// </summary>
+    public enum SOLNOTECMoveState
+    {
+        unknown,
+        closed,
+        opening,
+        opened,
+        closing,
+        stopped,
+    }
+    public enum SOLNOTECPowerState
+    {
+        off,
+        poweringOn,
+        on,
+        poweringOff,
+    }
+}

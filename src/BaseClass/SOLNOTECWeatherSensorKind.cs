@@ -1,0 +1,14 @@
+namespace SOLNOTEC.BaseClass
+{
+    using global::SOLNOTEC.Support;
+    /// <summary>
+    /// temperature is 0, so an unassigned kind reads as temperature.
+    /// </summary>
+    public enum SOLNOTECWeatherSensorKind
+    {
+        temperature,
+        soilMoisture,
+        leak,
+        airQuality,
+    }
+}
