@@ -193,7 +193,7 @@ namespace SOLNOTEC.Support
             StringBuilder sb = new StringBuilder("message{");
             foreach (KeyValuePair<int, List<object>> f in occurrences)
                 foreach (object v in f.Value) {
-                    if (sb.Length > 1) sb.Append(' ');
+                    if (sb.Length > "message{".Length) sb.Append(' ');
                     sb.Append(f.Key).Append('=');
                     byte[] b = v as byte[];
                     if (b != null) {
