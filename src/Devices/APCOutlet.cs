@@ -47,14 +47,14 @@ namespace SOLNOTEC.Devices
         {
             onConsole?.Invoke($"Setting off {Number}");
 
-            Controller.setOutlet(Number, true);
+            Controller.setOutlet(Number, false);
         }
 
         public override void setOpen()
         {
             onConsole?.Invoke($"Setting on {Number}");
 
-            Controller.setOutlet(Number, false);
+            Controller.setOutlet(Number, true);
         }
 
         /// <summary>

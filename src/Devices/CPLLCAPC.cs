@@ -156,6 +156,11 @@ namespace SOLNOTEC.Devices
         private static readonly Regex _resultRegex =
             new Regex(@"^OK\s+(.*)");
 
+        /// <summary>
+        /// The maker of the strips this driver reaches.
+        /// </summary>
+        public const string Manufacturer = "APC";
+
         private const string eHostEmpty = "HostEmpty";
         private const string eInvalidLogin = "InvalidLogin";
         private const string eInvalidResponse = "InvalidResponse";
@@ -734,7 +739,7 @@ namespace SOLNOTEC.Devices
             onConsole?.Invoke($"updateIdentity");
             // Each field changes only when its pattern matches, so values from an earlier read
             // survive a partial reply. An empty name is ignored.
-            var ma = Regex.Match(p, @"Model Number\s+:(.*)", RegexOptions.IgnoreCase);
+            var ma = Regex.Match(p, @"Model Number\s+:\s*(.*)", RegexOptions.IgnoreCase);
             var mb = Regex.Match(p, @"^Name\s+:\s*(.*)?$", RegexOptions.IgnoreCase | RegexOptions.Multiline);
             var mc = Regex.Match(p, @"NumOutlets\s+:\s*(\d+)", RegexOptions.IgnoreCase);
             var md = Regex.Match(p, @"Rev\.\s*([^\s]+)", RegexOptions.IgnoreCase);

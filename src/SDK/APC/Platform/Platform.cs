@@ -135,14 +135,14 @@ namespace SOLNOTEC.SDK.APC.Platform
             Driver.addString("Username",
                              "Username",
                              toolTips.Username,
-                             Revision,
+                             string.Empty,
                              false,
                              false);
 
             Driver.addString("Password",
                              "Password",
                              toolTips.Password,
-                             Revision,
+                             string.Empty,
                              false,
                              false);
 
