@@ -38,6 +38,36 @@ namespace SOLNOTEC.SDK.Platform
         /// </summary>
         public Action<CPLLCSDKPairedBinarySensor> onApplied;
 
+        public CPLLCSDKPairedBinarySensor(CPLLCSDKPlatform owner, SOLNOTECRelayDevice device, bool testing = false)
+            : base(owner, device.ID)
+        {
+            Device = device;
+            _device = device;
+            Base = this;
+            Entity = this;
+            disposeWrapper = () => _core?.Dispose();
+            isTesting = testing;
+            Settings.isTesting = testing;
+            UxCategory = DeviceUxCategory.Sensor;
+            _module = "CPLLCSDKPairedBinarySensor";
+            // A sensor reports its state and events and offers no actions.
+            Settings.uiOpenFeedback = "On";
+            Settings.uiCloseFeedback = "Off";
+            Settings.hasEvents = true;
+            Settings.hasActions = false;
+            _core = new CPLLCSDKDeviceRelay(Base, device);
+            _core.establishAttributes(ApplyConfigurationItems);
+            _core.establishProperties();
+        }
+
+        /// <summary>
+        /// Hands in a display entry: { title, unused, text }.
+        /// </summary>
+        public void addDisplay(string[] entry)
+        {
+            _displaySets.Add(entry);
+        }
+
         /// <summary>
         /// Produces a concise human-readable label for this paired binary sensor.
         /// </summary>

@@ -187,6 +187,22 @@ namespace SOLNOTEC.SDK.Platform
          _isPlain = value;
          }
 
+      /// <summary>
+      /// Hands in the schedule that switches this relay.
+      /// </summary>
+      public void setSchedule (SOLNOTECSchedule schedule)
+         {
+         mSchedule = schedule;
+         }
+
+      /// <summary>
+      /// Hands in a display entry: { live key, title, text }.
+      /// </summary>
+      public void addDisplay (string[] entry)
+         {
+         _displayList.Add (entry);
+         }
+
          /// <summary>
          /// Tracks local reference to the internal device.
          /// </summary>

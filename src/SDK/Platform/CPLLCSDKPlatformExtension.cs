@@ -32,10 +32,32 @@ namespace SOLNOTEC.SDK.Platform
             this.Id = id;
         }
 
+        /// <summary>
+        /// The host's event sink: extension id and event name.
+        /// </summary>
+        public Action<string, string> onEvent { get; set; }
+        /// <summary>
+        /// Raised when the extension's definition (actions, events) has been set up.
+        /// </summary>
+        public Action<IPlatformExtension> onDefinitionChanged;
+        protected string _module;
+        protected string _name;
+
         public string Id { get; }
         public CPLLCSDKPlatform Owner { get; }
         public SOLNOTECBaseDevice Device { get; set; }
         public DeviceUxCategory UxCategory { get; set; }
+        public CPLLCSDKExtensionSettings Settings { get; } = new CPLLCSDKExtensionSettings();
+        /// <summary>
+        /// The owner the cores work through, and the entity the host sees: this extension.
+        /// </summary>
+        public ICPLLCOwner Base { get; protected set; }
+        public IPlatformExtension Entity { get; protected set; }
+        public bool isTesting { get; protected set; }
+        /// <summary>
+        /// Actions that report the state they set.
+        /// </summary>
+        public bool asFeedback { get; protected set; }
         public CPLLCSDKExtensionData nd { get; } = new CPLLCSDKExtensionData();
         public IDictionary<string, SOLNOTECAction> actions { get; } = new Dictionary<string, SOLNOTECAction>();
         /// <summary>
@@ -68,6 +90,17 @@ namespace SOLNOTEC.SDK.Platform
         public virtual void Link() { }
 
         public virtual void Update() { }
+
+        /// <summary>
+        /// The host's UI became ready, and its interactive UI asks for an update.
+        /// </summary>
+        public virtual void onInitialize() { }
+
+        public virtual void onUpdate() { }
+
+        public void raiseEvent(string name) { this.onEvent?.Invoke(this.Id, name); }
+
+        public void RaiseDefinitionChangedEvent() { this.onDefinitionChanged?.Invoke(this); }
 
         public void Dispose() { this.disposeWrapper?.Invoke(); }
 

@@ -17,6 +17,10 @@ namespace SOLNOTEC.SDK.Platform.Interfaces
         IReadOnlyDictionary<string, string> liveValues { get; }
         IEnumerable<string> actionIds { get; }
         /// <summary>
+        /// Receives the extension's events: its id and the event name.
+        /// </summary>
+        Action<string, string> onEvent { get; set; }
+        /// <summary>
         /// Runs the action; false for an unknown id.
         /// </summary>
         bool execute(string actionId);
