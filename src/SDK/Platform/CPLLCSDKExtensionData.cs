@@ -26,5 +26,6 @@ namespace SOLNOTEC.SDK.Platform
         public string getString(string key) { return this.received.TryGetValue(key, out string v) ? v : null; }
         public bool getBool(string key) { return bool.TryParse(this.getString(key), out bool b) && b; }
         public void setLive(string key, string text) { this.live[key] = text ?? string.Empty; }
+        public void clearLive() { this.live.Clear(); }
     }
 }

@@ -8,7 +8,6 @@ namespace SOLNOTEC.SDK.Platform
     using SOLNOTEC.Support;
 
     using Crestron.DeviceDrivers.EntityModel.Data;
-    using Crestron.DeviceDrivers.Feedback;
     using Crestron.DeviceDrivers.SDK.EntityModel;
 
     /// <summary>

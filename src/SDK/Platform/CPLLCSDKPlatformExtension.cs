@@ -58,6 +58,10 @@ namespace SOLNOTEC.SDK.Platform
         /// Actions that report the state they set.
         /// </summary>
         public bool asFeedback { get; protected set; }
+        /// <summary>
+        /// False until the host grants the licence (onIsLicensed).
+        /// </summary>
+        public bool isLicensed { get; private set; }
         public CPLLCSDKExtensionData nd { get; } = new CPLLCSDKExtensionData();
         public IDictionary<string, SOLNOTECAction> actions { get; } = new Dictionary<string, SOLNOTECAction>();
         /// <summary>
@@ -98,6 +102,10 @@ namespace SOLNOTEC.SDK.Platform
 
         public virtual void onUpdate() { }
 
+        public virtual void onIsLicensed() { this.isLicensed = true; }
+
+        public virtual void onLicenseExpired() { this.isLicensed = false; }
+
         public void raiseEvent(string name) { this.onEvent?.Invoke(this.Id, name); }
 
         public void RaiseDefinitionChangedEvent() { this.onDefinitionChanged?.Invoke(this); }
@@ -120,6 +128,11 @@ namespace SOLNOTEC.SDK.Platform
         }
 
         protected void onEnd() { this.Owner.onEnd(); }
+
+        /// <summary>
+        /// Withdraws the properties published so far.
+        /// </summary>
+        protected void removePropertiesUI() { this.nd.clearLive(); }
 
         /// <summary>
         /// The live text of a switched output.
