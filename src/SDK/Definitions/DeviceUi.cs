@@ -7,5 +7,6 @@ namespace SOLNOTEC.SDK.Definitions
     {
         None,
         TriState,
+        Interlock,
     }
 }

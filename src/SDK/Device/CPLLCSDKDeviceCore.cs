@@ -39,7 +39,7 @@ namespace SOLNOTEC.SDK.Device
 
         public void Link() { this.onConsole?.Invoke($"{this.GetType().Name} Link"); }
 
-        public void RetrieveAttributes() { this.onConsole?.Invoke($"{this.GetType().Name} RetrieveAttributes"); }
+        public virtual void RetrieveAttributes() { this.onConsole?.Invoke($"{this.GetType().Name} RetrieveAttributes"); }
 
         public void handleInitialization() { this.onConsole?.Invoke($"{this.GetType().Name} handleInitialization"); }
 

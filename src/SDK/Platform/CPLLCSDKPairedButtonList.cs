@@ -7,13 +7,10 @@ namespace SOLNOTEC.SDK.Platform
     using Crestron.DeviceDrivers.EntityModel.Data;
     using Crestron.DeviceDrivers.SDK.EntityModel;
 
-    using SOLNOTEC.Control.Generic;
     using SOLNOTEC.BaseClass;
     using SOLNOTEC.SDK.Definitions;
     using SOLNOTEC.SDK.Device;
-    using SOLNOTEC.SDK.Elements;
     using SOLNOTEC.Support;
-    using SOLNOTEC.BaseDriver;
 
     /// <summary>
     /// Represents an SDK paired list of buttons.

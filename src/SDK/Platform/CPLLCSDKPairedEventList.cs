@@ -153,7 +153,7 @@ namespace SOLNOTEC.SDK.Platform
 
                         // Only the converted trigger text is searched for, case-insensitively. The
                         // name must be non-empty but is never matched.
-                        if (text.IndexOf(SOLNOTECCopy.ToBinaryString(values[1]), StringComparison.OrdinalIgnoreCase) == -1) continue;
+                        if (text.IndexOf(SOLNOTECString.toString(values[1]), StringComparison.OrdinalIgnoreCase) == -1) continue;
 
                         // execute the trigger
                         // point of order; trigger each keyword only once

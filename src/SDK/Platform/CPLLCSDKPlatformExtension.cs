@@ -102,6 +102,11 @@ namespace SOLNOTEC.SDK.Platform
 
         public virtual void onUpdate() { }
 
+        /// <summary>
+        /// The host's trigger, by user.
+        /// </summary>
+        public virtual void Trigger(string user) { }
+
         public virtual void onIsLicensed() { this.isLicensed = true; }
 
         public virtual void onLicenseExpired() { this.isLicensed = false; }
