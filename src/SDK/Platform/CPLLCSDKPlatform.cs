@@ -7,6 +7,7 @@ using Crestron.DeviceDrivers.SDK;
 using Crestron.DeviceDrivers.SDK.EntityModel;
 using Crestron.SimplSharp;
 using SOLNOTEC.BaseClass;
+using SOLNOTEC.BaseClass.EntityModel;
 using SOLNOTEC.License;
 using SOLNOTEC.SDK.Platform.Interfaces;
 
@@ -47,6 +48,10 @@ namespace SOLNOTEC.SDK.Platform
         /// </summary>
         public Action onEnded;
         public CPLLCSDKDriver Driver { get; }
+        /// <summary>
+        /// The scale in which extensions show temperatures.
+        /// </summary>
+        public SOLNOTECTemperatureScaleUnits tempScale { get; set; }
         public DataDrivenConfigurationController ConfigurationController { get; protected set; }
         /// <summary>
         /// Item id to message, from the configuration pass under way.
