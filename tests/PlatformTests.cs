@@ -43,7 +43,7 @@ namespace Tests
         public IPlatformExtension Paired(bool native = false)
         {
             Assert.Null(Configure("127.0.0.1:" + Pdu.Port, native: native));
-            Assert.True(WaitFor(() => Platform.pairedExtensions.Count == 1, 15000));
+            Assert.True(WaitFor(() => Platform.pairedExtensions.Count == 1, 30000));
             return Platform.pairedExtensions[0];
         }
 

@@ -14,6 +14,13 @@ namespace Tests
 {
     public class SupportTests
     {
+        /// <summary>
+        /// Many tests block on SSH round trips at once; enough pool threads keep them from
+        /// waiting on each other.
+        /// </summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void MorePoolThreads() { ThreadPool.SetMinThreads(32, 32); }
+
         internal static bool WaitFor(Func<bool> condition, int ms = 5000)
         {
             var until = DateTime.UtcNow.AddMilliseconds(ms);

@@ -181,8 +181,11 @@ namespace ApcPdu
                 {
                     RedirectStandardInput = true,
                     RedirectStandardOutput = true,
+                    RedirectStandardError = true,
                     UseShellExecute = false,
                 });
+                // A client that goes away without EOF still ends the sftp-server.
+                channel.Closed += (s, e) => { try { process.Kill(); } catch (Exception) { } };
                 var input = Task.Run(async () =>
                 {
                     await Pipe(stream, process.StandardInput.BaseStream);

@@ -93,6 +93,16 @@ namespace SOLNOTEC.SDK.Device
         }
 
         /// <summary>
+        /// With Settings.hasActions, the actions "on" and "off".
+        /// </summary>
+        protected void addOnOff(Action on, Action off)
+        {
+            if (!this.owner.Settings.hasActions) { return; }
+            this.addAction("on", "On", on);
+            this.addAction("off", "Off", off);
+        }
+
+        /// <summary>
         /// Publishes the state text; a change from an earlier one raises its event.
         /// </summary>
         protected void publish(string text)

@@ -20,9 +20,7 @@ namespace SOLNOTEC.SDK.Device
 
         public override void establishActions()
         {
-            if (!this.owner.Settings.hasActions) { return; }
-            this.addAction("on", "On", this.device.setOn);
-            this.addAction("off", "Off", this.device.setOff);
+            this.addOnOff(this.device.setOn, this.device.setOff);
         }
 
         public override void update()
