@@ -13,12 +13,7 @@ namespace SOLNOTEC.SDK.Platform
     {
         public CPLLCIO(bool hasPhysicalIO, DriverImplementationResources resources)
         {
-            this.hasPhysicalIO = hasPhysicalIO;
-            this.resources = resources;
         }
-
-        public bool hasPhysicalIO { get; }
-        public DriverImplementationResources resources { get; }
 
         /// <summary>
         /// Replaces each item's default with the value the settings file (FillIns) holds for its

@@ -27,7 +27,6 @@ namespace SOLNOTEC.SDK.Platform
         public CPLLCSDKPlatform(DriverControllerCreationArgs args, DriverImplementationResources resources, SOLNOTECBaseDevice baseDevice, string name, string revision)
         {
             this.resources = resources;
-            this.baseDevice = baseDevice;
             this.Driver = new CPLLCSDKDriver(args);
             this.debug = new SOLNOTECDebugSwitch(assembly, name, false)
             {
@@ -58,7 +57,6 @@ namespace SOLNOTEC.SDK.Platform
         /// </summary>
         protected Dictionary<string, string> errors { get; } = new Dictionary<string, string>();
         protected DriverImplementationResources resources { get; }
-        protected SOLNOTECBaseDevice baseDevice { get; }
         protected CPLLCIO IO { get; set; }
         protected bool hasPhysicalIO => false;
         /// <summary>
