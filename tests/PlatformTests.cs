@@ -172,6 +172,18 @@ namespace Tests
         }
 
         [Fact]
+        public void AStripThatStopsAnsweringMarksItsOutletsUnavailable()
+        {
+            var e = host.Paired();
+            Assert.True(e.execute("on-1"));
+            Assert.True(WaitFor(() => host.Pdu.IsOn(1)));
+            host.Pdu.Dispose();
+            Assert.True(Host.Shows(e, "Outlet 1", "Unavailable", 20000));
+            Assert.Equal("False", e.liveValues["Online"]);
+            Assert.Empty(host.Platform.Errors);
+        }
+
+        [Fact]
         public void ARemovedAddressIsDisposedAndAChangedPortRelinks()
         {
             var e = host.Paired();
