@@ -19,7 +19,7 @@ namespace SOLNOTEC.SDK.Device
         public Action<string, Exception> onException;
         protected readonly ICPLLCOwner owner;
         private readonly List<string> events = new List<string>();
-        private readonly List<string> actionIds = new List<string>();
+        private readonly HashSet<string> actionIds = new HashSet<string>();
         private string state;
 
         public CPLLCSDKDeviceCore(ICPLLCOwner owner)
@@ -51,7 +51,11 @@ namespace SOLNOTEC.SDK.Device
         public void establishEvents()
         {
             if (!this.owner.Settings.hasEvents) { return; }
-            lock (this.events) { this.events.AddRange(this.eventNames()); }
+            lock (this.events)
+            {
+                this.events.Clear();
+                this.events.AddRange(this.eventNames());
+            }
         }
 
         /// <summary>
