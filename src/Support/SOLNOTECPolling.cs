@@ -14,8 +14,11 @@ namespace SOLNOTEC.Support
         /// program's own folder.
         /// </summary>
         public static string FILE_DIRECTORY = withSeparator(Environment.GetEnvironmentVariable("SOLNOTEC_FILE_DIRECTORY") ?? AppContext.BaseDirectory);
+        /// <summary>
+        /// A value of the current thread that timers and queues carry to their callbacks.
+        /// </summary>
         [ThreadStatic]
-        private static object threadAmbient;
+        public static object ambient;
         public Action<string> onConsole;
         public Action<string, Exception> onException;
         public Action onTimedout;
@@ -28,15 +31,7 @@ namespace SOLNOTEC.Support
         private int interval;
         private int delay;
         private bool disposed;
-        /// <summary>
-        /// A value of the current thread that timers and queues carry to their callbacks.
-        /// </summary>
-        public static object ambient
-        {
-            get => threadAmbient;
-            set => threadAmbient = value;
-        }
-        public static string withSeparator(string directory)
+        private static string withSeparator(string directory)
         {
             return directory.EndsWith(Path.DirectorySeparatorChar.ToString()) ? directory : directory + Path.DirectorySeparatorChar;
         }

@@ -12,19 +12,13 @@ namespace SOLNOTEC.SDK.Definitions
     public class SOLNOTECAction
     {
         public Action<string, IDictionary<string, DriverEntityValue?>> onExecuted;
-        private SOLNOTECAction(string id, string label)
-        {
-            this.id = id;
-            this.label = label;
-        }
-        public string id { get; }
-        public string label { get; }
+        private SOLNOTECAction() { }
         /// <summary>
         /// Registers an action with owner, replacing one of the same id.
         /// </summary>
         public static SOLNOTECAction Do(ICPLLCOwner owner, string id, string label)
         {
-            var action = new SOLNOTECAction(id, label);
+            var action = new SOLNOTECAction();
             lock (owner.actions) { owner.actions[id] = action; }
             return action;
         }

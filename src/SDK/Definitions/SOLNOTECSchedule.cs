@@ -19,8 +19,6 @@ namespace SOLNOTEC.SDK.Definitions
             this.scheduler.onEventFired = this.fired;
         }
 
-        public bool isEnabled => this.enabled;
-
         public void addEvent(DateTime when, bool on)
         {
             this.scheduler.scheduleEvent(on ? "on" : "off", when);
