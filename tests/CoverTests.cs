@@ -37,6 +37,8 @@ namespace Tests
             Assert.Equal("stopped", e.liveValues["State"]);
             Assert.True(e.execute("close"));
             Assert.Equal(SOLNOTECMoveState.closed, cover.state);
+            host.Platform.onUpdate(cover);
+            Assert.Equal(new[] { "Action Opened Feedback", "Action Closed Feedback" }, host.Events);
         }
 
         [Fact]

@@ -37,7 +37,7 @@ namespace SOLNOTEC.SDK.Platform
         public bool defRoom;
         public bool defTileOnly;
         public string defAuto;
-        public bool hasEvents;
+        public bool hasEvents = true;
         public bool hasActions;
         public bool hasFeedbackActions;
         public bool eatClick;
