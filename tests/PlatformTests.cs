@@ -188,9 +188,11 @@ namespace Tests
         {
             var e = host.Paired();
             using var other = new PduServer(4);
+            other.SetOutlet(4, true);
             other.Start(0);
             Assert.Null(host.Configure("127.0.0.1:" + other.Port));
             Assert.True(WaitFor(() => e.execute("on-2") && other.IsOn(2), 10000));
+            Assert.True(Host.Shows(e, "Outlet 4", "On"));
             Assert.Null(host.Configure(string.Empty));
             Assert.True(Host.Shows(e, "Outlet 1", "Unavailable"));
             Assert.True(e.execute("on-3"));

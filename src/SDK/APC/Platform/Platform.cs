@@ -310,8 +310,8 @@ namespace SOLNOTEC.SDK.APC.Platform
                 device.apc.onInvalidIP = invalidIpAddress;
                 device.apc.onInvalidLogin = invalidUsernamePassword;
                 // Both the add and status callbacks go to _pairDevice, which pairs once and
-                // afterwards only restores availability.
-                device.apc.onAdd = d => _pairDevice(device);
+                // afterwards only restores availability; an added outlet then goes on to updateDevice.
+                device.apc.onAdd = d => { _pairDevice(device); updateDevice(device, d); };
                 device.apc.onUpdate = d => updateDevice(device, d);
                 device.apc.onStatus = d => _pairDevice(device);
                 device.apc.setConsole(onConsole);
