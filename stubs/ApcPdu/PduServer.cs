@@ -155,7 +155,9 @@ namespace ApcPdu
                 var line = new StringBuilder();
                 var buffer = new byte[4096];
                 int count;
-                // Lines end in \r (a pty client) or \n; EOF closes the channel.
+                bool quit = false;
+                // Lines end in \r (a pty client) or \n; after quit nothing is answered, and EOF closes
+                // the channel (closing at once races the client's dispose).
                 while ((count = await stream.ReadAsync(buffer, 0, buffer.Length)) > 0)
                 {
                     foreach (char c in Encoding.UTF8.GetString(buffer, 0, count))
@@ -163,8 +165,8 @@ namespace ApcPdu
                         if (c != '\r' && c != '\n') { line.Append(c); continue; }
                         string text = line.ToString().Trim();
                         line.Clear();
-                        if (text == string.Empty) { continue; }
-                        if (text == "quit") { await channel.CloseAsync(CancellationToken.None); return; }
+                        if (text == string.Empty || quit) { continue; }
+                        if (text == "quit") { quit = true; continue; }
                         await Send(stream, Execute(text) + "apc>");
                     }
                 }
