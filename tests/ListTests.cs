@@ -48,7 +48,6 @@ namespace Tests
             e.pressedAtDevice(0);
             Assert.Equal("Input 1", e.liveValues["Button Pressed"]);
             Assert.Single(device.Presses);
-            Assert.Equal(string.Empty, e.Current);
         }
 
         [Fact]
@@ -59,7 +58,6 @@ namespace Tests
             e.setItems(items);
             e.press(0);
             e.press(1);
-            Assert.Equal("Input 2", e.Current);
             Assert.Equal("False", e.liveValues["Button 0 Selected"]);
             Assert.Equal("True", e.liveValues["Button 1 Selected"]);
         }

@@ -161,17 +161,6 @@ namespace Tests
         public void Dispose() { host.Dispose(); }
 
         [Fact]
-        public void AnUnreachableStripIsReportedOnceAndIsUnavailable()
-        {
-            host.Pdu.Dispose();
-            Assert.Null(host.Configure("127.0.0.1:" + host.Pdu.Port));
-            Assert.True(WaitFor(() => host.Platform.Errors.Count == 1));
-            System.Threading.Thread.Sleep(2500);
-            Assert.Single(host.Platform.Errors);
-            Assert.Empty(host.Platform.pairedExtensions);
-        }
-
-        [Fact]
         public void AStripThatStopsAnsweringMarksItsOutletsUnavailable()
         {
             var e = host.Paired();

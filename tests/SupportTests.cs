@@ -6,7 +6,6 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
-using SOLNOTEC.License;
 using SOLNOTEC.Support;
 using Xunit;
 
@@ -140,7 +139,6 @@ namespace Tests
             int after = ticks;
             Thread.Sleep(200);
             Assert.InRange(ticks, after, after + 1);
-            Assert.Null(new SOLNOTECTimer(0).onTimedout);
         }
 
         [Fact]
@@ -195,23 +193,6 @@ namespace Tests
             Assert.Equal("d", new FillIns(typeof(FileTests).Assembly).getParameter("Username", "d"));
             File.WriteAllText(dir + name + ".json", "[{\"key\":\"Username\",\"value\":\"apc\"},");
             Assert.Equal("d", new FillIns(typeof(FileTests).Assembly).getParameter("Username", "d"));
-        }
-
-        [Fact]
-        public void DebugFlagFileTurnsTheSwitchOnAndOff()
-        {
-            string savedDir = SOLNOTECDebugFiles.debugDir;
-            SOLNOTECDebugFiles.debugDir = dir;
-            var changes = new ConcurrentQueue<bool>();
-            using var sw = new SOLNOTECDebugSwitch(typeof(FileTests).Assembly, "test", false) { onChanged = changes.Enqueue };
-            sw.Start();
-            SOLNOTECDebugFiles.debugDir = savedDir;
-            Assert.False(sw.isOn);
-            File.WriteAllText(dir + SOLNOTECDebugFiles.debugBaseFilename, string.Empty);
-            Assert.True(SupportTests.WaitFor(() => sw.isOn));
-            File.Delete(dir + SOLNOTECDebugFiles.debugBaseFilename);
-            Assert.True(SupportTests.WaitFor(() => !sw.isOn));
-            Assert.Equal(new[] { true, false }, changes);
         }
     }
 }

@@ -116,8 +116,6 @@ namespace ApcPdu
             switch (r.RequestType)
             {
                 case "pty-req":
-                case "env":
-                case "window-change":
                     r.IsAuthorized = true;
                     break;
                 case "shell":

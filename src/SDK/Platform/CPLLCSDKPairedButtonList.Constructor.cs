@@ -35,10 +35,5 @@ namespace SOLNOTEC.SDK.Platform
             _core.establishAttributes(this.ApplyConfigurationItems);
             _core.establishProperties();
         }
-
-        /// <summary>
-        /// The interlock list's current item, or empty.
-        /// </summary>
-        public string Current => (_core as CPLLCSDKDeviceListInterlock)?.Current ?? string.Empty;
     }
 }

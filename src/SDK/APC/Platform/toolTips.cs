@@ -1,6 +1,6 @@
 using System.Resources;
 
-namespace SOLNOTEC.SDK.Platform
+namespace SOLNOTEC.SDK.APC.Platform
 {
     /// <summary>
     /// The configuration items' tool tips, read from the toolTips resource.
