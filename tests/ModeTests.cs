@@ -44,10 +44,14 @@ namespace Tests
         public void ASnowMeltPublishesItsModeAndFollowsAChange()
         {
             var melt = new TestSnowMelt();
-            var e = host.Pair(new CPLLCSDKPairedSnowMelt(host.Platform, melt), melt);
+            // Restored from saved configuration: the device arrives through updateDevice.
+            var e = new CPLLCSDKPairedSnowMelt(host.Platform, new TestSnowMelt());
+            e.updateDevice(melt);
+            host.Pair(e, melt);
             e.Update();
             Assert.Equal("idle", e.liveValues["State"]);
             Assert.True(e.execute("on"));
+            Assert.Equal(SOLNOTECSnowMeltMode.melting, melt.mode);
             e.Update();
             Assert.Equal("melting", e.liveValues["State"]);
         }

@@ -2,7 +2,8 @@
  * Wraps a snow-melt device as a configurable heater entity in the Other UX category. The
  * constructor sets heater titles and snowflake and heater icons, turns on the pin prompt and room
  * placement while the other optional prompts stay off, and then builds a CPLLCSDKDeviceSnowMelt
- * helper from Base and the device. Every later lifecycle call forwards to that single helper. Link
+ * helper from Base and the device, rebuilt when updateDevice replaces the device. Every later
+ * lifecycle call forwards to that helper. Link
  * wires logging before linking it, ApplyConfigurationItems completes it once eDict is empty after
  * the base handler, and update, initialise and dispose delegate to it.
  */
@@ -159,8 +160,8 @@ namespace SOLNOTEC.SDK.Platform
       CPLLCSDKDeviceSnowMelt _sdkDevice;
 
         /// <summary>
-        /// Returns the helper built in the constructor; nothing here clears it, so callers use it
-        /// without a null check.
+        /// Returns the helper built in the constructor or by updateDevice; nothing here clears it,
+        /// so callers use it without a null check.
         /// </summary>
         private CPLLCSDKDeviceSnowMelt deviceSnowMelt()
         {
@@ -196,11 +197,13 @@ namespace SOLNOTEC.SDK.Platform
 		public override void updateDevice (SOLNOTECBaseDevice device)
 			{
 			// Logs the outgoing device's name, because the replacement is stored afterwards. A
-			// device of another type makes the cast throw InvalidCastException, and Device and the
-			// helper are not reassigned.
+			// device of another type makes the cast throw InvalidCastException. Device and the
+			// helper follow the new device, as the constructor sets them.
 			onConsole?.Invoke (@"CPLLCSDKPairedSnowMelt::" + reloadDevice().Name + " - Device is restoring from saved configuration...");
 
 			reloadDevice((SOLNOTECSnowMeltDevice) device);
+			Device = device;
+			reloadDevice (new CPLLCSDKDeviceSnowMelt (Base,  reloadDevice ()));
 
 			}
 
