@@ -48,9 +48,12 @@ namespace Tests
             var skipped = new CPLLCSDKPairedShade(host.Platform, cover);
             Assert.Null(LibraryHost.Configure(skipped, SOLNOTECActionProperties.SDKConfigData));
             Assert.Empty(skipped.actionIds);
-            var e = host.Pair(new CPLLCSDKPairedShade(host.Platform, cover), cover);
+            var e = new CPLLCSDKPairedShade(host.Platform, new TestCover(SOLNOTECCoverCat.shade, false));
+            e.updateDevice(cover);
+            host.Pair(e, cover);
             Assert.Equal(new[] { "close", "open" }, e.actionIds.OrderBy(a => a));
             Assert.True(e.execute("open"));
+            Assert.Equal(SOLNOTECMoveState.opened, cover.state);
             e.Update();
             Assert.Equal("Open", e.liveValues["State"]);
         }

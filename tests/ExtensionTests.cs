@@ -53,7 +53,10 @@ namespace Tests
         [Fact]
         public void ASwitchTurnsItsRelayOnAndOffAndPublishesTheState()
         {
-            var e = host.Pair(new CPLLCSDKPairedSwitch(host.Platform, relay), relay);
+            // Restored from saved configuration: the relay arrives through updateDevice.
+            var e = new CPLLCSDKPairedSwitch(host.Platform, new TestRelay());
+            e.updateDevice(relay);
+            host.Pair(e, relay);
             Assert.Equal("Off", e.liveValues["State"]);
             Assert.True(e.execute("on"));
             Assert.True(relay.isOn);

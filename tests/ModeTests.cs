@@ -30,11 +30,14 @@ namespace Tests
         {
             host.Platform.tempScale = SOLNOTECTemperatureScaleUnits.Fahrenheit;
             var shower = new TestShower();
-            var e = host.Pair(new CPLLCSDKPairedShower(host.Platform, shower), shower);
+            var e = new CPLLCSDKPairedShower(host.Platform, new TestShower());
+            e.updateDevice(shower);
+            host.Pair(e, shower);
             e.Update();
             Assert.Equal("off", e.liveValues["State"]);
             Assert.Equal("100.4 °F", e.liveValues["Temperature"]);
             Assert.True(e.execute("on"));
+            Assert.Equal(SOLNOTECShowerMode.adjusting, shower.mode);
             host.Platform.onUpdate(shower);
             Assert.Equal("adjusting", e.liveValues["State"]);
             Assert.Equal(new[] { "adjusting" }, host.Events);

@@ -87,6 +87,9 @@ namespace SOLNOTEC.SDK.Platform
 
             // The cast throws InvalidCastException when the device is not a SOLNOTECRelayDevice.
             _device = (SOLNOTECRelayDevice)device;
+            // Device and the core follow the new device, as the constructor sets them.
+            Device = device;
+            _core = new CPLLCSDKDeviceRelay(Base, _device);
         }
 
         /// <summary>

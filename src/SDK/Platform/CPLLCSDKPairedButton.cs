@@ -98,6 +98,9 @@ namespace SOLNOTEC.SDK.Platform
             onConsole?.Invoke($"Paired SDK > {_device.Name} > updateDevice()");
 
             _device = (SOLNOTECButtonDevice)device;
+            // Device and the core follow the new device, as the constructor sets them.
+            Device = device;
+            _core = new CPLLCSDKDeviceButton(Base, _device);
         }
 
         /// <summary>

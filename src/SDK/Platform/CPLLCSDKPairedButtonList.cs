@@ -45,6 +45,7 @@ namespace SOLNOTEC.SDK.Platform
             onConsole?.Invoke($"Paired SDK Button List > {_device.Name} > updateDevice()");
 
             _device = (SOLNOTECListButtonsDevice)device;
+            Device = device;
         }
 
         public override void Link()

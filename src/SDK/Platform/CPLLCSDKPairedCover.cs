@@ -126,6 +126,9 @@ namespace SOLNOTEC.SDK.Platform
             // The cast throws InvalidCastException when the device is not a
             // SOLNOTECTriStateDevice.
             _device = (SOLNOTECTriStateDevice)device;
+            // Device and the core follow the new device, as the constructor sets them.
+            Device = device;
+            _core = new CPLLCSDKDeviceTriState(Base, _device);
         }
 
         /// <summary>

@@ -71,6 +71,7 @@ namespace SOLNOTEC.SDK.Platform
             onConsole?.Invoke($"Paired SDK > {_device.Name} > updateDevice()");
 
             _device = device;
+            Device = device;
         }
 
         /// <summary>

@@ -304,11 +304,14 @@ namespace SOLNOTEC.SDK.Platform
 		public override void updateDevice (SOLNOTECBaseDevice device)
 			{
          // The message names the device being replaced, because the new one is stored only after
-         // logging. The cast throws InvalidCastException for any other device type. Only _device
-         // changes: Device and the helper fields are not reassigned here.
+         // logging. The cast throws InvalidCastException for any other device type. Device and
+         // the helper of the mode the constructor chose follow the new device.
          onConsole?.Invoke (@"CPLLCSDKPairedShade::" + reloadDevice().Name + " - Device is restoring from saved configuration...");
 
 			reloadDevice((SOLNOTECTriStateDevice) device);
+			Device = device;
+			if (deviceCover () == null) { reloadDevice (new CPLLCSDKDeviceTriState (Base,  reloadDevice ())); }
+			else { reloadDevice (new CPLLCSDKDeviceShade (this, (SOLNOTECCoverDevice) device) { hasPosition = deviceCover ().hasPosition }); }
 
 			}
 

@@ -2,8 +2,8 @@
  * Wraps a shower device as a configurable entity in the Other UX category. The constructor fills
  * Settings with fixed defaults: the pin prompt is on, the auto, feedback, polling and icon prompts
  * are off, and actions and events are enabled. It then builds a CPLLCSDKDeviceShower helper from
- * Base and the device and registers ApplyConfigurationItems for attribute setup. After that the
- * class only forwards to the helper. Link hands it the logging and exception handlers,
+ * Base and the device (rebuilt when updateDevice replaces the device) and registers
+ * ApplyConfigurationItems for attribute setup. After that the class only forwards to the helper. Link hands it the logging and exception handlers,
  * ApplyConfigurationItems builds attributes, actions and events once eDict is empty, and the
  * update and dispose members delegate to it.
  */
@@ -160,8 +160,8 @@ namespace SOLNOTEC.SDK.Platform
       CPLLCSDKDeviceShower _sdkDevice;
 
         /// <summary>
-        /// Returns the shower helper. It is set once in the constructor and never cleared here, so
-        /// the forwarding members use it without a null check.
+        /// Returns the shower helper. It is set in the constructor and by updateDevice and never
+        /// cleared here, so the forwarding members use it without a null check.
         /// </summary>
         private CPLLCSDKDeviceShower deviceShower()
         {
@@ -198,11 +198,13 @@ namespace SOLNOTEC.SDK.Platform
 			{
 
          // The message names the device being replaced, since the new one is stored only after
-         // logging. The cast throws InvalidCastException for other device types, and only _device
-         // is changed.
+         // logging. The cast throws InvalidCastException for other device types. Device and the
+         // helper follow the new device, as the constructor sets them.
          onConsole?.Invoke (@"CPLLCSDKPairedShower::" + reloadDevice().Name + " - Device is restoring from saved configuration...");
 
 			reloadDevice((SOLNOTECShowerDevice) device);
+			Device = device;
+			reloadDevice (new CPLLCSDKDeviceShower (Base,  reloadDevice ()));
 
 			}
 

@@ -236,7 +236,7 @@ namespace SOLNOTEC.SDK.Platform
       CPLLCSDKDeviceRelay _sdkDevice;
 
         /// <summary>
-        /// Returns the relay helper built in the constructor; most members here use it without a
+        /// Returns the relay helper built in the constructor or by updateDevice; most members here use it without a
         /// null check, except deviceEvent.
         /// </summary>
         private CPLLCSDKDeviceRelay relay()
@@ -273,11 +273,13 @@ namespace SOLNOTEC.SDK.Platform
 		public override void updateDevice (SOLNOTECBaseDevice device)
 			{
 			// Logs the old device's name before storing the new one. The cast throws
-			// InvalidCastException for non-relay devices, and isPlain, Device and the helper are
-			// left as they were.
+			// InvalidCastException for non-relay devices, and isPlain is left as it was. Device and
+			// the helper follow the new device, as the constructor sets them.
 			onConsole?.Invoke (@"CPLLCSDKPairedSwitch::" + reloadDevice().Name + " - Device is restoring from saved configuration...");
 
 			reloadDevice((SOLNOTECRelayDevice) device);
+			Device = device;
+			reloadDevice (new CPLLCSDKDeviceRelay (Base,  reloadDevice ()));
 
 			}
 

@@ -175,7 +175,7 @@ namespace SOLNOTEC.SDK.Platform
       CPLLCSDKDeviceRelay _sdkDevice;
 
         /// <summary>
-        /// Returns the relay helper set in the constructor; the forwarding members use it without a
+        /// Returns the relay helper set in the constructor or by updateDevice; the forwarding members use it without a
         /// null check.
         /// </summary>
         private CPLLCSDKDeviceRelay relay()
@@ -214,10 +214,13 @@ namespace SOLNOTEC.SDK.Platform
 		public override void updateDevice (SOLNOTECBaseDevice device)
 			{
 			// Logs the outgoing device before storing the new one. The cast throws
-			// InvalidCastException for a non-relay device, and the helper is not reassigned.
+			// InvalidCastException for a non-relay device. Device and the helper follow the new
+			// device, as the constructor sets them.
 			onConsole?.Invoke (@"CPLLCSDKZone::" + reloadDevice().Name + " - Device is restoring from saved configuration...");
 
 			reloadDevice((SOLNOTECRelayDevice) device);
+			Device = device;
+			reloadDevice (new CPLLCSDKDeviceRelay (Base,  reloadDevice ()));
 
 			}
 
