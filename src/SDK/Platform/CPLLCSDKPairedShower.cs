@@ -3,9 +3,9 @@
  * Settings with fixed defaults: the pin prompt is on, the auto, feedback, polling and icon prompts
  * are off, and actions and events are enabled. It then builds a CPLLCSDKDeviceShower helper from
  * Base and the device (rebuilt when updateDevice replaces the device) and registers
- * ApplyConfigurationItems for attribute setup. After that the class only forwards to the helper. Link hands it the logging and exception handlers,
- * ApplyConfigurationItems builds attributes, actions and events once eDict is empty, and the
- * update and dispose members delegate to it.
+ * ApplyConfigurationItems for attribute setup. After that the class only forwards to the helper.
+ * Link hands it the logging and exception handlers, ApplyConfigurationItems builds attributes,
+ * actions and events once eDict is empty, and the update and dispose members delegate to it.
  */
 using System;
 using System.Collections.Generic;

@@ -236,8 +236,8 @@ namespace SOLNOTEC.SDK.Platform
       CPLLCSDKDeviceRelay _sdkDevice;
 
         /// <summary>
-        /// Returns the relay helper built in the constructor or by updateDevice; most members here use it without a
-        /// null check, except deviceEvent.
+        /// Returns the relay helper built in the constructor or by updateDevice; most members here
+        /// use it without a null check, except deviceEvent.
         /// </summary>
         private CPLLCSDKDeviceRelay relay()
         {

@@ -175,8 +175,8 @@ namespace SOLNOTEC.SDK.Platform
       CPLLCSDKDeviceRelay _sdkDevice;
 
         /// <summary>
-        /// Returns the relay helper set in the constructor or by updateDevice; the forwarding members use it without a
-        /// null check.
+        /// Returns the relay helper set in the constructor or by updateDevice; the forwarding
+        /// members use it without a null check.
         /// </summary>
         private CPLLCSDKDeviceRelay relay()
         {
