@@ -1,6 +1,5 @@
 namespace SOLNOTEC.BaseClass
 {
-    using global::SOLNOTEC.Support;
     /// <summary>
     /// left is 0, so an unassigned move reads as left.
     /// </summary>

@@ -1,6 +1,5 @@
 namespace SOLNOTEC.BaseClass
 {
-    using global::SOLNOTEC.Support;
     /// <summary>
     /// unknown is 0, the value of an unassigned category.
     /// </summary>

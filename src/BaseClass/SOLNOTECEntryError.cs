@@ -1,6 +1,5 @@
 namespace SOLNOTEC.BaseClass
 {
-    using global::SOLNOTEC.Support;
     /// <summary>
     /// none is 0, so an unset error reads as none.
     /// </summary>

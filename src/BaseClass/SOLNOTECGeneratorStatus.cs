@@ -1,6 +1,5 @@
 namespace SOLNOTEC.BaseClass
 {
-    using global::SOLNOTEC.Support;
     /// <summary>
     /// unknown is 0, so an unassigned status reads as unknown.
     /// </summary>

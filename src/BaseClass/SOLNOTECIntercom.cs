@@ -1,6 +1,5 @@
 namespace SOLNOTEC.BaseClass
 {
-    using global::SOLNOTEC.Support;
     /// <summary>
     /// The first member of each enum here is its zero default.
     /// </summary>

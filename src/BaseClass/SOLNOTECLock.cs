@@ -1,6 +1,5 @@
 namespace SOLNOTEC.BaseClass
 {
-    using global::SOLNOTEC.Support;
     /// <summary>
     /// always is 0, and none is 0 in SOLNOTECLockError.
     /// </summary>

@@ -1,6 +1,5 @@
 namespace SOLNOTEC.BaseClass
 {
-    using global::SOLNOTEC.Support;
     /// <summary>
     /// stopped is 0, so an unassigned state reads as stopped.
     /// </summary>

@@ -1,6 +1,5 @@
 namespace SOLNOTEC.BaseClass
 {
-    using global::SOLNOTEC.Support;
     /// <summary>
     /// unknown and off are 0; SOLNOTECPowerState matches SOLNOTECDevicePowerState's order.
     /// </summary>

@@ -1,6 +1,5 @@
 namespace SOLNOTEC.BaseClass
 {
-    using global::SOLNOTEC.Support;
     /// <summary>
     /// temperature is 0, so an unassigned kind reads as temperature.
     /// </summary>

@@ -1,6 +1,5 @@
 namespace SOLNOTEC.Support
 {
-    using global::SOLNOTEC.Support;
     using Crestron.SimplSharp;
     using Newtonsoft.Json;
     using System;

@@ -1,6 +1,5 @@
 namespace SOLNOTEC.BaseClass.EntityModel
 {
-    using global::SOLNOTEC.Support;
     /// <summary>
     /// Disabled is 0, so an unset operation reads as Disabled.
     /// </summary>

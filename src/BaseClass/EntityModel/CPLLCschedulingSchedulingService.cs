@@ -1,6 +1,5 @@
 namespace SOLNOTEC.BaseClass.EntityModel
 {
-    using global::SOLNOTEC.Support;
     /// <summary>
     /// The underscores make numeric names legal identifiers; _30 has value 0, not 30.
     /// </summary>

@@ -1,6 +1,5 @@
 namespace SOLNOTEC.BaseClass.EntityModel
 {
-    using global::SOLNOTEC.Support;
     /// <summary>
     /// Aaa is 0, so an unassigned size reads as Aaa.
     /// </summary>

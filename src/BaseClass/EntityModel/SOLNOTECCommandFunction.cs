@@ -1,6 +1,5 @@
 namespace SOLNOTEC.BaseClass.EntityModel
 {
-    using global::SOLNOTEC.Support;
     /// <summary>
     /// Pulse is 0, so an unassigned function reads as Pulse.
     /// </summary>

@@ -1,6 +1,5 @@
 namespace SOLNOTEC.BaseClass.EntityModel
 {
-    using global::SOLNOTEC.Support;
     /// <summary>
     /// Same member order as SOLNOTECPowerState, so the numeric values line up.
     /// </summary>

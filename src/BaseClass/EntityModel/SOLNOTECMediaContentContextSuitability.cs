@@ -1,6 +1,5 @@
 namespace SOLNOTEC.BaseClass.EntityModel
 {
-    using global::SOLNOTEC.Support;
     /// <summary>
     /// Values run 0 to 5; Unknown is 2, so the default is Unsuitable.
     /// </summary>

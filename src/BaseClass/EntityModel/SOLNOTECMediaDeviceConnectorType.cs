@@ -1,6 +1,5 @@
 namespace SOLNOTEC.BaseClass.EntityModel
 {
-    using global::SOLNOTEC.Support;
     /// <summary>
     /// Custom is 0 and Arc is 17. Appending new members keeps existing values.
     /// </summary>

@@ -1,6 +1,5 @@
 namespace SOLNOTEC.BaseClass.EntityModel
 {
-    using global::SOLNOTEC.Support;
     /// <summary>
     /// H264 is 0, so an unset encoding reads as H264, not unknown.
     /// </summary>

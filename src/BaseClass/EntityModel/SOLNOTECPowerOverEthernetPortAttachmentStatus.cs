@@ -1,6 +1,5 @@
 namespace SOLNOTEC.BaseClass.EntityModel
 {
-    using global::SOLNOTEC.Support;
     /// <summary>
     /// Attached is 0, so an unset status reads as Attached, not Indeterminate.
     /// </summary>

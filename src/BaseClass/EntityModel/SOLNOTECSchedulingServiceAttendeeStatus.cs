@@ -1,6 +1,5 @@
 namespace SOLNOTEC.BaseClass.EntityModel
 {
-    using global::SOLNOTEC.Support;
     /// <summary>
     /// Each member's SOLNOTECApi text equals its own name; Accepted is 0.
     /// </summary>

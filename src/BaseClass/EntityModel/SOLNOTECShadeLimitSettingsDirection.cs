@@ -1,6 +1,5 @@
 namespace SOLNOTEC.BaseClass.EntityModel
 {
-    using global::SOLNOTEC.Support;
     /// <summary>
     /// Clockwise is 0, so an unassigned direction reads as Clockwise.
     /// </summary>
