@@ -101,8 +101,8 @@ namespace Tests
         {
             Assert.Equal("AA\\n", SOLNOTECString.toString("A\\x41\\n"));
             Assert.Null(SOLNOTECString.toString("\\x4"));
-            Assert.Equal(new TimeSpan(7, 30, 0), SOLNOTECString.toDateTime("07:30"));
-            Assert.Null(SOLNOTECString.toDateTime("late"));
+            Assert.Equal(new TimeSpan(7, 30, 0), SOLNOTECString.toTimeSpan("07:30"));
+            Assert.Null(SOLNOTECString.toTimeSpan("late"));
             Assert.Equal(new[] { 1, 3, 4, 5 }, SOLNOTECString.toEvents("?1,3-5,x,5-3"));
             Assert.Equal(new[] { 5, 6, 7 }, SOLNOTECString.toEvents("5-8,6,1", 2, 7));
         }

@@ -7,13 +7,13 @@ namespace SOLNOTEC.Support
     public static class SOLNOTECString
     {
         /// <summary>
-        /// Despite its name, this parses a TimeSpan in invariant culture; "07:30" gives 7 h 30 min.
+        /// Parses a TimeSpan in invariant culture; "07:30" gives 7 h 30 min.
         /// Blank or unparsable input gives null.
         /// </summary>
-        public static TimeSpan? toDateTime(string input)
+        public static TimeSpan? toTimeSpan(string input)
         {
             if (string.IsNullOrWhiteSpace(input)) { return null; }
-            return TimeSpan.TryParse(input.Trim(), CultureInfo.InvariantCulture, out TimeSpan time) ? time : (TimeSpan?)null;
+            return TimeSpan.TryParse(input.Trim(), CultureInfo.InvariantCulture, out TimeSpan time) ? time : null;
         }
         /// <summary>
         /// Turns each \xHH into one character, so "A\x41" gives "AA". Other backslashes are kept. A
@@ -29,15 +29,15 @@ namespace SOLNOTEC.Support
                 {
                     // Two characters must follow "\x", so "\x4" at the end fails here.
                     if (i + 3 >= input.Length) { return null; }
-                    int hi = SOLNOTECString.HexDigit(input[i + 2]);
-                    int lo = SOLNOTECString.HexDigit(input[i + 3]);
+                    int hi = HexDigit(input[i + 2]);
+                    int lo = HexDigit(input[i + 3]);
                     if (hi < 0 || lo < 0) { return null; }
-                    _ = sb.Append((char)((hi << 4) | lo));
+                    sb.Append((char)((hi << 4) | lo));
                     i += 3;
                 }
                 else
                 {
-                    _ = sb.Append(input[i]);
+                    sb.Append(input[i]);
                 }
             }
             return sb.ToString();
