@@ -644,15 +644,15 @@ namespace SOLNOTEC.Devices
         /// <summary>
         /// Deal with a poll failure.
         /// </summary>
-        /// <param name="poll"></param>
+        /// <param name="instance"></param>
         /// <param name="e"></param>
-        private void pollingFailure(int poll, string e)
+        private void pollingFailure(int instance, string e)
         {
             onConsole?.Invoke($"pollingFailure {e} : {_lastError}");
             // Reports only for the current link, and only when the error differs from the last one
             // reported. A repeating failure is announced once until a successful poll clears
             // _lastError.
-            if (poll == instanceCounter && !string.IsNullOrEmpty(e) && e != _lastError)
+            if (instance == instanceCounter && !string.IsNullOrEmpty(e) && e != _lastError)
             {
                 _lastError = e;
                 if (e == eInvalidLogin)
@@ -858,12 +858,12 @@ namespace SOLNOTEC.Devices
         /// <summary>
         /// Send updates for the listed outlets - set status indicators
         /// </summary>
-        private void sendUpdates(List<APCOutlet> except)
+        private void sendUpdates(List<APCOutlet> outlets)
         {
-            onConsole?.Invoke($"onUpdate {except.Count} {isLinked}");
+            onConsole?.Invoke($"onUpdate {outlets.Count} {isLinked}");
             // Nothing is sent before the first successful poll links the outlets.
             if (!isLinked) { return; }
-            foreach (var u in except) { onUpdate?.Invoke(u); }
+            foreach (var u in outlets) { onUpdate?.Invoke(u); }
         }
 
         /// <summary>

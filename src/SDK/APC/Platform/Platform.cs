@@ -181,7 +181,7 @@ namespace SOLNOTEC.SDK.APC.Platform
                     var username = Driver.getString("Username")?.Trim() ?? string.Empty;
                     var password = Driver.getString("Password") ?? string.Empty;
 
-                    var ips = _ip_and_pdu(Driver.getString("IpIdList") ?? string.Empty);
+                    var ips = _ip_and_port(Driver.getString("IpIdList") ?? string.Empty);
                     if (ips.Count > 0)
                     {
                         // Only the first address is used to test the sign-in. If it fails, the
@@ -200,7 +200,7 @@ namespace SOLNOTEC.SDK.APC.Platform
                     // Existing entries must be updated before new ones are added. _addPairedDevice
                     // skips any address already known, so a re-listed address only becomes usable
                     // again through the reset done here.
-                    _addDevices(ips);
+                    _updateDevices(ips);
 
                     foreach (var item in ips)
                     {
@@ -223,7 +223,7 @@ namespace SOLNOTEC.SDK.APC.Platform
             return handleApplyConfigurationItemsReturn();
         }
 
-        private void _addDevices(List<KeyValuePair<string, int>> validIpAddressList)
+        private void _updateDevices(List<KeyValuePair<string, int>> validIpAddressList)
         {
             onConsole?.Invoke($"[{Name}] {nameof(validIpAddressList)}:{validIpAddressList.Count}");
 
@@ -231,11 +231,11 @@ namespace SOLNOTEC.SDK.APC.Platform
             {
                 if (validIpAddressList.Any(d => d.Key == device.ipAddress))
                 {
-                    var newpdu = validIpAddressList.First(d => d.Key == device.ipAddress).Value;
-                    // A changed pdu, or a device coming back into the list, clears setup so that
+                    var newport = validIpAddressList.First(d => d.Key == device.ipAddress).Value;
+                    // A changed port, or a device coming back into the list, clears setup so that
                     // _setDevicePair links it again.
-                    var change = newpdu != device.pdu || !device.isAvailable;
-                    device.pdu = newpdu;
+                    var change = newport != device.port || !device.isAvailable;
+                    device.port = newport;
                     device.isAvailable = true;
                     if (change)
                     {
@@ -256,37 +256,37 @@ namespace SOLNOTEC.SDK.APC.Platform
             }
         }
 
-        private List<KeyValuePair<string, int>> _ip_and_pdu(string v)
+        private List<KeyValuePair<string, int>> _ip_and_port(string v)
         {
-            onConsole?.Invoke($"[{nameof(_ip_and_pdu)}] {nameof(v)}:{v}");
+            onConsole?.Invoke($"[{nameof(_ip_and_port)}] {nameof(v)}:{v}");
 
             var result = new List<KeyValuePair<string, int>>();
 
             var list = v.Split(new char[] { ',', ';', ' ' }, StringSplitOptions.RemoveEmptyEntries);
             foreach (var item in list)
             {
-                var ippdu = item.Trim().Split(new char[] { ':' });
-                var ip = ippdu[0].Trim();
-                var pdu = 0;
+                var ipport = item.Trim().Split(new char[] { ':' });
+                var ip = ipport[0].Trim();
+                var port = 0;
 
                 if (ip == string.Empty)
                 {
                     continue;
                 }
 
-                if (ippdu.Length > 1 && !int.TryParse(ippdu[1], out pdu))
+                if (ipport.Length > 1 && !int.TryParse(ipport[1], out port))
                 {
-                    pdu = 0;
+                    port = 0;
                 }
 
-                result.Add(new KeyValuePair<string, int>(ip, pdu));
+                result.Add(new KeyValuePair<string, int>(ip, port));
             }
             return result;
         }
 
-        private void _addPairedDevice(string ip, int pdu)
+        private void _addPairedDevice(string ip, int port)
         {
-            onConsole?.Invoke($"[{Name}] {nameof(ip)}:{ip} {nameof(pdu)}:{pdu}");
+            onConsole?.Invoke($"[{Name}] {nameof(ip)}:{ip} {nameof(port)}:{port}");
 
             try
             {
@@ -301,7 +301,7 @@ namespace SOLNOTEC.SDK.APC.Platform
                 var device = new _Device_Info_
                 {
                     ipAddress = ip,
-                    pdu = pdu
+                    port = port
                 };
                 device.id = $"pdu_{ip.Replace('.', '_').Replace(':', '_')}";
                 device.apc = new CPLLCAPC();
@@ -338,8 +338,8 @@ namespace SOLNOTEC.SDK.APC.Platform
                     }
 
                     // Any change in username, password or polling interval changes this
-                    // fingerprint and forces a new Link. A pdu change forces one through
-                    // _addDevices clearing setup.
+                    // fingerprint and forces a new Link. A port change forces one through
+                    // _updateDevices clearing setup.
                     var setup = $"{args[0]}:{args[1]}:{_pollingSeconds}";
                     if (setup == device.setup) // Do not setup device again
                     {
@@ -348,8 +348,8 @@ namespace SOLNOTEC.SDK.APC.Platform
                     device.setup = setup;
 
                     device.apc.pollingSeconds = _pollingSeconds;
-                    device.apc.SshPort = device.pdu > 0 ? device.pdu : 22;
-                    device.apc.Link(device.ipAddress, args[0], args[1], device.pdu);
+                    device.apc.SshPort = device.port > 0 ? device.port : 22;
+                    device.apc.Link(device.ipAddress, args[0], args[1], device.port);
 
                     // Dispose may run while Link is in progress. A connection opened after
                     // Dispose's loop is closed here instead.
@@ -555,7 +555,7 @@ namespace SOLNOTEC.SDK.APC.Platform
 
             // An explicit on or off cancels any pending power cycle on this outlet, so the cycle's
             // timer cannot switch it back afterwards.
-            setState(info, number);
+            cancelCycle(info, number);
             ThreadPool.QueueUserWorkItem(o => { info.apc.setOutlet(number, state); }); // Avoid deadlock
         }
 
@@ -612,7 +612,7 @@ namespace SOLNOTEC.SDK.APC.Platform
                     return; // Cycle Cancelled
                 }
 
-                // The timer is created under the lock, so setState or a new cycle always finds it
+                // The timer is created under the lock, so cancelCycle or a new cycle always finds it
                 // and can dispose it.
                 ts.timer = new SOLNOTECTimer(() =>
                 {
@@ -651,7 +651,7 @@ namespace SOLNOTEC.SDK.APC.Platform
             }
         }
 
-        private void setState(_Device_Info_ info, int number)
+        private void cancelCycle(_Device_Info_ info, int number)
         {
             onConsole?.Invoke($"[{Name}] {nameof(info.ipAddress)}:'{info.ipAddress}' {nameof(number)}:{number}");
 
@@ -703,13 +703,13 @@ namespace SOLNOTEC.SDK.APC.Platform
                     var pairedListById = info.deviceListById;
                     // Outlets are matched by ID. An outlet that was not present when the
                     // controller was built is ignored.
-                    var index = pairedListById.Capabilities.powerBankContainer.banks.FirstOrDefault(d => d.ID == device.ID);
-                    if (index == null) return;
+                    var bank = pairedListById.Capabilities.powerBankContainer.banks.FirstOrDefault(d => d.ID == device.ID);
+                    if (bank == null) return;
 
-                    index.isAvailable = device.isAvailable;
-                    index.Capabilities.powerBank.isOn = device.isOn;
+                    bank.isAvailable = device.isAvailable;
+                    bank.Capabilities.powerBank.isOn = device.isOn;
 
-                    index.Capabilities.deviceComponentLabel.text = device.Name;
+                    bank.Capabilities.deviceComponentLabel.text = device.Name;
                     pairedListById.isAvailable = info.apc.isOnline;
 
                     onUpdate(pairedListById);
@@ -814,7 +814,7 @@ namespace SOLNOTEC.SDK.APC.Platform
         private sealed class _Device_Info_
         {
             public string ipAddress;
-            public volatile int pdu;
+            public volatile int port;
             public string id;
             public CPLLCAPC apc;
             public volatile SOLNOTECBaseDevice deviceParent;
