@@ -51,14 +51,11 @@ namespace SOLNOTEC.SDK.Platform
          base (owner, device.ID)
          {
 
-         // Device feeds the base class, while the reloadDevice call below stores the same object
+         // Device feeds the base class, while the setDevice call below stores the same object
          // in _device, which is the only copy the rest of this class reads.
          Device = device;
 
-         // reloadDevice is overloaded by argument type. With a SOLNOTECTriStateDevice it sets
-         // _device, with a helper it sets _driver or _sdkDevice, and with no argument it returns
-         // _device.
-         reloadDevice (device);
+         setDevice (device);
 
          // Base has to be set before any helper is built, because the tri-state helper is
          // constructed with Base as its owner.
@@ -80,8 +77,8 @@ namespace SOLNOTEC.SDK.Platform
 
          // Native mode needs both the flag and a cover device; a plain tri-state device with
          // native true falls through to the defaults below. The early return skips all of those
-         // defaults, so in native mode Settings holds only the base values plus what the cover
-         // overload of reloadDevice writes, and _driver stays null.
+         // defaults, so in native mode Settings holds only the base values plus what
+         // reloadDevice writes for the cover, and _driver stays null.
          if (native && device is SOLNOTECCoverDevice coverDevice)
             {
             reloadDevice (coverDevice, position);
@@ -150,7 +147,7 @@ namespace SOLNOTEC.SDK.Platform
 
 
          /** Establish the device for use. */
-         reloadDevice (new CPLLCSDKDeviceTriState (Base,  reloadDevice ()));
+         setDeviceShade (new CPLLCSDKDeviceTriState (Base,  currentDevice ()));
 
           /**
 			*  The system will now dynamically configure the
@@ -176,12 +173,12 @@ namespace SOLNOTEC.SDK.Platform
         /// Returns the paired tri-state device, which updateDevice may have replaced since
         /// construction.
         /// </summary>
-        private SOLNOTECTriStateDevice reloadDevice()
+        private SOLNOTECTriStateDevice currentDevice()
         {
             return _device;
         }
 
-        private void reloadDevice(SOLNOTECTriStateDevice value)
+        private void setDevice(SOLNOTECTriStateDevice value)
         {
             _device = value;
         }
@@ -201,7 +198,7 @@ namespace SOLNOTEC.SDK.Platform
             return _driver;
         }
 
-        private void reloadDevice(CPLLCSDKDeviceTriState value)
+        private void setDeviceShade(CPLLCSDKDeviceTriState value)
         {
             _driver = value;
         }
@@ -222,7 +219,7 @@ namespace SOLNOTEC.SDK.Platform
          return _sdkDevice;
          }
 
-      private void reloadDevice (CPLLCSDKDeviceShade value)
+      private void setDeviceCover (CPLLCSDKDeviceShade value)
          {
          _sdkDevice = value;
          }
@@ -237,7 +234,7 @@ namespace SOLNOTEC.SDK.Platform
         {
             // Reads the current _device, so after updateDevice the name shown is the
             // replacement's.
-            return @"CPLLCSDKPairedShade - " + reloadDevice().Name;
+            return @"CPLLCSDKPairedShade - " + currentDevice().Name;
         }
 
 
@@ -284,7 +281,7 @@ namespace SOLNOTEC.SDK.Platform
          removePropertiesUI ();
 			
          /** Device Shade is native to make sure its not instanced */
-         reloadDevice (new CPLLCSDKDeviceShade (this, device));
+         setDeviceCover (new CPLLCSDKDeviceShade (this, device));
 
          /** Add the position setting */
          deviceCover ().hasPosition = position;
@@ -306,12 +303,12 @@ namespace SOLNOTEC.SDK.Platform
          // The message names the device being replaced, because the new one is stored only after
          // logging. The cast throws InvalidCastException for any other device type. Device and
          // the helper of the mode the constructor chose follow the new device.
-         onConsole?.Invoke (@"CPLLCSDKPairedShade::" + reloadDevice().Name + " - Device is restoring from saved configuration...");
+         onConsole?.Invoke (@"CPLLCSDKPairedShade::" + currentDevice().Name + " - Device is restoring from saved configuration...");
 
-			reloadDevice((SOLNOTECTriStateDevice) device);
+			setDevice((SOLNOTECTriStateDevice) device);
 			Device = device;
-			if (deviceCover () == null) { reloadDevice (new CPLLCSDKDeviceTriState (Base,  reloadDevice ())); }
-			else { reloadDevice (new CPLLCSDKDeviceShade (this, (SOLNOTECCoverDevice) device) { hasPosition = deviceCover ().hasPosition }); }
+			if (deviceCover () == null) { setDeviceShade (new CPLLCSDKDeviceTriState (Base,  currentDevice ())); }
+			else { setDeviceCover (new CPLLCSDKDeviceShade (this, (SOLNOTECCoverDevice) device) { hasPosition = deviceCover ().hasPosition }); }
 
 			}
 
@@ -322,13 +319,13 @@ namespace SOLNOTEC.SDK.Platform
          {
          onConsole?.Invoke (String.Format(@"[{0}-{1}] Device Link! - {2} using Shade = {3}", 
                                                    @"CPLLCSDKPairedShade",
-                                                   reloadDevice().Name,
+                                                   currentDevice().Name,
 
                                                    isTesting,
                                                    deviceCover() != null));
 
          // _name is refreshed from the current device on every Link.
-         _name = reloadDevice().Name;
+         _name = currentDevice().Name;
 
          // Any exception from wiring or linking the active helper is caught and passed to
          // onException under this class's prefix, so Link does not throw past this block.
@@ -366,7 +363,7 @@ namespace SOLNOTEC.SDK.Platform
          {
          // In native mode the licence change goes only to the cover helper and the base handler is
          // skipped. In tri-state mode the base handler does the work.
-         onConsole?.Invoke(@"CPLLCSDKPairedShade::" + reloadDevice().Name + @" - Not Licensed...");
+         onConsole?.Invoke(@"CPLLCSDKPairedShade::" + currentDevice().Name + @" - Not Licensed...");
 
          /** If we are using Native Com .. Position */
          if (deviceCover() != null)
@@ -384,7 +381,7 @@ namespace SOLNOTEC.SDK.Platform
       public override void onIsLicensed()
          {
          // Mirrors onLicenseExpired, passing true to the cover helper in native mode.
-         onConsole?.Invoke(@"CPLLCSDKPairedShade::" + reloadDevice().Name + @" - Licensed...");
+         onConsole?.Invoke(@"CPLLCSDKPairedShade::" + currentDevice().Name + @" - Licensed...");
          /** If we are using Native Com .. Position */
          if (deviceCover() != null)
             {
@@ -404,11 +401,11 @@ namespace SOLNOTEC.SDK.Platform
       /// </summary>
       void onEstablish ()
          {
-         var drape = reloadDevice () as SOLNOTECCoverDevice;
+         var drape = currentDevice () as SOLNOTECCoverDevice;
 
          onConsole?.Invoke(String.Format(@"[{0}-{1}] Device Setup - has Favorite/Save = {2} / {3}", 
                                                    @"CPLLCSDKPairedShade",
-                                                   reloadDevice().Name,
+                                                   currentDevice().Name,
                                                                 drape?.hasFavorite,
                                                                 drape?.hasSaveFavorite));
 
@@ -432,7 +429,7 @@ namespace SOLNOTEC.SDK.Platform
 										{
 										onConsole?.Invoke(String.Format(@"[{0}-{1}] Action GOTO FAVORITE  - Id {2}",
                                                                @"CPLLCSDKPairedShade",
-                                                               reloadDevice().Name,
+                                                               currentDevice().Name,
 																		 actionID));
                            });
 				}
@@ -445,7 +442,7 @@ namespace SOLNOTEC.SDK.Platform
 										{
 										onConsole?.Invoke(String.Format(@"[{0}-{1}] Action SET FAVORITE  - Id {2}",
                                                                @"CPLLCSDKPairedShade",
-                                                               reloadDevice().Name,
+                                                               currentDevice().Name,
 																		 actionID));
 										});
 				}
@@ -459,7 +456,7 @@ namespace SOLNOTEC.SDK.Platform
          // Logged for every step, including the SDKConfigData step that is dropped just below.
          onConsole?.Invoke(String.Format(@"[{0}-{1}] Configuration - {2} for Id {3}",
                                                    @"CPLLCSDKPairedShade",
-                                                   reloadDevice().Name,
+                                                   currentDevice().Name,
                                                    action,
                                                    stepId));
 
@@ -487,9 +484,9 @@ namespace SOLNOTEC.SDK.Platform
 
             base.RaiseDefinitionChangedEvent();
 
-            if (reloadDevice().hasPolling)
+            if (currentDevice().hasPolling)
                {
-               reloadDevice().pollingUpdate();
+               currentDevice().pollingUpdate();
                }
 
             return handleApplyConfigurationItemsReturn();
@@ -515,9 +512,9 @@ namespace SOLNOTEC.SDK.Platform
             base.RaiseDefinitionChangedEvent();
             onEnd();
 
-            if (reloadDevice().hasPolling)
+            if (currentDevice().hasPolling)
                {
-               reloadDevice().pollingUpdate();
+               currentDevice().pollingUpdate();
                }
       }
 
@@ -538,10 +535,10 @@ namespace SOLNOTEC.SDK.Platform
             {
             onConsole?.Invoke(String.Format(@"[{0}-{1}] Update - {2} Cover Name = {3}",
                                                       @"CPLLCSDKPairedShade",
-                                                      reloadDevice ().Name,
+                                                      currentDevice ().Name,
                                                       isLicensed,
-                                                      reloadDevice().state,
-                                                      reloadDevice().isAvailable));
+                                                      currentDevice().state,
+                                                      currentDevice().isAvailable));
 
             if (isLicensed)
             deviceCover().Update();
@@ -557,7 +554,7 @@ namespace SOLNOTEC.SDK.Platform
       /// </summary>
       public override void onInitialize()
          {
-         onConsole?.Invoke(@"CPLLCSDKPairedShade::" + reloadDevice().Name + @" - Update Initialization UI...");
+         onConsole?.Invoke(@"CPLLCSDKPairedShade::" + currentDevice().Name + @" - Update Initialization UI...");
 
          // Native mode calls the cover helper's Update both here and in onUpdate. Only the
          // tri-state helper has separate initialise and interactive-update calls.
@@ -572,7 +569,7 @@ namespace SOLNOTEC.SDK.Platform
       /// </summary>
       public override void onUpdate()
          {
-         onConsole?.Invoke(@"CPLLCSDKPairedShade::" + reloadDevice().Name + @" - Update Interactive UI...");
+         onConsole?.Invoke(@"CPLLCSDKPairedShade::" + currentDevice().Name + @" - Update Interactive UI...");
 
          // Same routing as onInitialize. In tri-state mode the interactive updateUI is used
          // instead of updateUIInitialize.

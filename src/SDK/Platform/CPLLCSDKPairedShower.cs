@@ -45,11 +45,11 @@ namespace SOLNOTEC.SDK.Platform
          base (owner, device.ID)
          {
 
-         // Device goes to the base class; _device, set next through the overloaded reloadDevice,
+         // Device goes to the base class; _device, set next through setDevice,
          // is the copy this class reads.
          Device = device;
 
-         reloadDevice (device);
+         setDevice (device);
 
          // Base must be set before the helper below is built, because the helper receives Base.
          Base         = this;
@@ -119,7 +119,7 @@ namespace SOLNOTEC.SDK.Platform
          Settings.hasEvents = true;
 
          /** Establish the device for use. */
-         reloadDevice (new CPLLCSDKDeviceShower (Base,  reloadDevice ()));
+         setDeviceShower (new CPLLCSDKDeviceShower (Base,  currentDevice ()));
 
          /**
 			*  The system will now dynamically configure the
@@ -144,12 +144,12 @@ namespace SOLNOTEC.SDK.Platform
         /// <summary>
         /// Returns the paired device, which updateDevice may have swapped.
         /// </summary>
-        private SOLNOTECShowerDevice reloadDevice()
+        private SOLNOTECShowerDevice currentDevice()
         {
             return _device;
         }
 
-        private void reloadDevice(SOLNOTECShowerDevice value)
+        private void setDevice(SOLNOTECShowerDevice value)
         {
             _device = value;
         }
@@ -168,7 +168,7 @@ namespace SOLNOTEC.SDK.Platform
             return _sdkDevice;
         }
 
-        private void reloadDevice(CPLLCSDKDeviceShower value)
+        private void setDeviceShower(CPLLCSDKDeviceShower value)
         {
             _sdkDevice = value;
         }
@@ -183,7 +183,7 @@ namespace SOLNOTEC.SDK.Platform
         public override string ToString()
         {
             // Uses the current _device, so the name follows any updateDevice replacement.
-            return @"CPLLCSDKPairedShower - " + reloadDevice().Name;
+            return @"CPLLCSDKPairedShower - " + currentDevice().Name;
         }
 
 
@@ -200,11 +200,11 @@ namespace SOLNOTEC.SDK.Platform
          // The message names the device being replaced, since the new one is stored only after
          // logging. The cast throws InvalidCastException for other device types. Device and the
          // helper follow the new device, as the constructor sets them.
-         onConsole?.Invoke (@"CPLLCSDKPairedShower::" + reloadDevice().Name + " - Device is restoring from saved configuration...");
+         onConsole?.Invoke (@"CPLLCSDKPairedShower::" + currentDevice().Name + " - Device is restoring from saved configuration...");
 
-			reloadDevice((SOLNOTECShowerDevice) device);
+			setDevice((SOLNOTECShowerDevice) device);
 			Device = device;
-			reloadDevice (new CPLLCSDKDeviceShower (Base,  reloadDevice ()));
+			setDeviceShower (new CPLLCSDKDeviceShower (Base,  currentDevice ()));
 
 			}
 
@@ -215,11 +215,11 @@ namespace SOLNOTEC.SDK.Platform
          {
          onConsole?.Invoke(String.Format(@"[{0}-{1}] Device Link! - {2}",
                                                 @"CPLLCSDKPairedShower",
-                                                reloadDevice().Name,
+                                                currentDevice().Name,
                                                 isTesting));
 
          // _name takes the current device's name on each Link.
-         _name = reloadDevice().Name;
+         _name = currentDevice().Name;
 
 
          // The handlers are attached before the helper's Link, so its output goes to this
@@ -237,7 +237,7 @@ namespace SOLNOTEC.SDK.Platform
       {
          onConsole?.Invoke(String.Format(@"[{0}-{1}] Configuration - {2} for Id {3}",
                                                    @"CPLLCSDKPairedShower",
-                                                   reloadDevice().Name,
+                                                   currentDevice().Name,
 
                                                    action,
                                                    stepId));

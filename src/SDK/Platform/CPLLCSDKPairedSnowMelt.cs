@@ -49,7 +49,7 @@ namespace SOLNOTEC.SDK.Platform
          // rest of this class reads.
          Device = device;
 
-         reloadDevice (device);
+         setDevice (device);
 
          // Base has to be assigned before the helper is constructed, because the helper takes Base
          // as its owner.
@@ -119,7 +119,7 @@ namespace SOLNOTEC.SDK.Platform
          Settings.hasEvents = true;
 
          /** Establish the device for use. */
-         reloadDevice (new CPLLCSDKDeviceSnowMelt (Base,  reloadDevice ()));
+         setDeviceSnowMelt (new CPLLCSDKDeviceSnowMelt (Base,  currentDevice ()));
 
          /**
 			*  The system will now dynamically configure the
@@ -144,12 +144,12 @@ namespace SOLNOTEC.SDK.Platform
         /// <summary>
         /// Returns the current snow-melt device, which updateDevice can replace.
         /// </summary>
-        private SOLNOTECSnowMeltDevice reloadDevice()
+        private SOLNOTECSnowMeltDevice currentDevice()
         {
             return _device;
         }
 
-        private void reloadDevice(SOLNOTECSnowMeltDevice value)
+        private void setDevice(SOLNOTECSnowMeltDevice value)
         {
             _device = value;
         }
@@ -168,7 +168,7 @@ namespace SOLNOTEC.SDK.Platform
             return _sdkDevice;
         }
 
-        private void reloadDevice(CPLLCSDKDeviceSnowMelt value)
+        private void setDeviceSnowMelt(CPLLCSDKDeviceSnowMelt value)
         {
             _sdkDevice = value;
         }
@@ -183,7 +183,7 @@ namespace SOLNOTEC.SDK.Platform
         public override string ToString()
         {
             // Built from the current _device on each call.
-            return @"CPLLCSDKPairedSnowMelt - " + reloadDevice().Name;
+            return @"CPLLCSDKPairedSnowMelt - " + currentDevice().Name;
         }
 
 
@@ -199,11 +199,11 @@ namespace SOLNOTEC.SDK.Platform
 			// Logs the outgoing device's name, because the replacement is stored afterwards. A
 			// device of another type makes the cast throw InvalidCastException. Device and the
 			// helper follow the new device, as the constructor sets them.
-			onConsole?.Invoke (@"CPLLCSDKPairedSnowMelt::" + reloadDevice().Name + " - Device is restoring from saved configuration...");
+			onConsole?.Invoke (@"CPLLCSDKPairedSnowMelt::" + currentDevice().Name + " - Device is restoring from saved configuration...");
 
-			reloadDevice((SOLNOTECSnowMeltDevice) device);
+			setDevice((SOLNOTECSnowMeltDevice) device);
 			Device = device;
-			reloadDevice (new CPLLCSDKDeviceSnowMelt (Base,  reloadDevice ()));
+			setDeviceSnowMelt (new CPLLCSDKDeviceSnowMelt (Base,  currentDevice ()));
 
 			}
 
@@ -214,11 +214,11 @@ namespace SOLNOTEC.SDK.Platform
          {
          onConsole?.Invoke(String.Format(@"[{0}-{1}] Device Link! - {2}",
                                                 @"CPLLCSDKPairedSnowMelt",
-                                                reloadDevice().Name,
+                                                currentDevice().Name,
                                                 isTesting));
 
          // _name is refreshed from the current device each time Link runs.
-         _name = reloadDevice().Name;
+         _name = currentDevice().Name;
 
 
          // Console and exception handlers must reach the helper before its Link call. Nothing here
@@ -236,7 +236,7 @@ namespace SOLNOTEC.SDK.Platform
       {
          onConsole?.Invoke(String.Format(@"[{0}-{1}] Configuration - {2} for Id {3}",
                                                    @"CPLLCSDKPairedSnowMelt",
-                                                   reloadDevice().Name,
+                                                   currentDevice().Name,
 
                                                    action,
                                                    stepId));

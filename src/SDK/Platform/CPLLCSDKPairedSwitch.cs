@@ -53,7 +53,7 @@ namespace SOLNOTEC.SDK.Platform
          // property read.
          Device = device;
 
-         reloadDevice (device);
+         setDevice (device);
 
          // Base must be set before the relay helper is constructed with it.
          Base         = this;
@@ -139,7 +139,7 @@ namespace SOLNOTEC.SDK.Platform
          Settings.eatClick          = true;
 
          /** Establish the device for use. */
-         reloadDevice (new CPLLCSDKDeviceRelay (Base,  reloadDevice ()));
+         setRelay (new CPLLCSDKDeviceRelay (Base,  currentDevice ()));
 
          /**
 			*  The system will now dynamically configure the
@@ -211,23 +211,23 @@ namespace SOLNOTEC.SDK.Platform
         /// <summary>
         /// Returns the current relay device, which updateDevice can replace.
         /// </summary>
-        private SOLNOTECRelayDevice reloadDevice()
+        private SOLNOTECRelayDevice currentDevice()
         {
             return _device;
         }
 
-        private void reloadDevice(SOLNOTECRelayDevice value)
+        private void setDevice(SOLNOTECRelayDevice value)
         {
             _device = value;
         }
 
         /// <summary>
-        /// Relay exposes the same reference as reloadDevice(), so callers see updateDevice
+        /// Relay exposes the same reference as currentDevice(), so callers see updateDevice
         /// replacements.
         /// </summary>
         public SOLNOTECRelayDevice Relay
          {
-            get { return reloadDevice (); }
+            get { return currentDevice (); }
          }
 
       /// <summary>
@@ -244,7 +244,7 @@ namespace SOLNOTEC.SDK.Platform
             return _sdkDevice;
         }
 
-        private void reloadDevice(CPLLCSDKDeviceRelay value)
+        private void setRelay(CPLLCSDKDeviceRelay value)
         {
             _sdkDevice = value;
         }
@@ -259,7 +259,7 @@ namespace SOLNOTEC.SDK.Platform
         public override string ToString()
         {
             // Uses the current _device's name.
-            return @"CPLLCSDKPairedSwitch - " + reloadDevice().Name;
+            return @"CPLLCSDKPairedSwitch - " + currentDevice().Name;
         }
 
 
@@ -275,11 +275,11 @@ namespace SOLNOTEC.SDK.Platform
 			// Logs the old device's name before storing the new one. The cast throws
 			// InvalidCastException for non-relay devices, and isPlain is left as it was. Device and
 			// the helper follow the new device, as the constructor sets them.
-			onConsole?.Invoke (@"CPLLCSDKPairedSwitch::" + reloadDevice().Name + " - Device is restoring from saved configuration...");
+			onConsole?.Invoke (@"CPLLCSDKPairedSwitch::" + currentDevice().Name + " - Device is restoring from saved configuration...");
 
-			reloadDevice((SOLNOTECRelayDevice) device);
+			setDevice((SOLNOTECRelayDevice) device);
 			Device = device;
-			reloadDevice (new CPLLCSDKDeviceRelay (Base,  reloadDevice ()));
+			setRelay (new CPLLCSDKDeviceRelay (Base,  currentDevice ()));
 
 			}
 
@@ -291,11 +291,11 @@ namespace SOLNOTEC.SDK.Platform
          {
          onConsole?.Invoke(String.Format(@"[{0}-{1}] Device Link! - {2}",
                                                 @"CPLLCSDKPairedSwitch",
-                                                reloadDevice().Name,
+                                                currentDevice().Name,
                                                 isTesting));
 
 			// _name is refreshed from the current device on every Link.
-			_name =  reloadDevice().Name;
+			_name =  currentDevice().Name;
 
 			// Handlers are attached before the helper links, so it reports through this extension.
 			relay().onConsole   = toConsole;
@@ -315,7 +315,7 @@ namespace SOLNOTEC.SDK.Platform
       {
          onConsole?.Invoke(String.Format(@"[{0}-{1}] Configuration - {2} for Id {3}",
                                                    @"CPLLCSDKPairedSwitch",
-                                                   reloadDevice().Name,
+                                                   currentDevice().Name,
                                                    action,
                                                    stepId));
 
@@ -351,9 +351,9 @@ namespace SOLNOTEC.SDK.Platform
             base.RaiseDefinitionChangedEvent();
             onEnd();
 
-            if (reloadDevice().hasPolling)
+            if (currentDevice().hasPolling)
                {
-               reloadDevice().pollingUpdate ();
+               currentDevice().pollingUpdate ();
                }
 
             // The schedule's enable flag is applied only when a schedule is set and nd.wasReceived
@@ -407,7 +407,7 @@ namespace SOLNOTEC.SDK.Platform
 		public bool deviceEvent (string name)
 			{
 
-			onConsole?.Invoke(@"CPLLCSDKPairedSwitch::" + reloadDevice().Name + " - Event = " + name);
+			onConsole?.Invoke(@"CPLLCSDKPairedSwitch::" + currentDevice().Name + " - Event = " + name);
 
 			return relay()?.deviceEvent(name) ?? false;
 			}
@@ -417,7 +417,7 @@ namespace SOLNOTEC.SDK.Platform
       /// </summary>
 		public void setDisplay (string title, string text)
 			{
-			onConsole?.Invoke(@"CPLLCSDKPairedSwitch::" + reloadDevice().Name + " - Set Display = " + title + " , Text = " + text + ".");
+			onConsole?.Invoke(@"CPLLCSDKPairedSwitch::" + currentDevice().Name + " - Set Display = " + title + " , Text = " + text + ".");
 
 			// Lookup is by title in element [1]. With duplicate titles only the first entry
 			// changes, and an unknown title returns without storing or sending anything.
@@ -442,7 +442,7 @@ namespace SOLNOTEC.SDK.Platform
 			// Called after configuration; with an empty list it only logs a count of zero.
 			onConsole?.Invoke(String.Format(@"[{0}-{1}] Monitors Count = {2}",
                                                 @"CPLLCSDKPairedSwitch",
-                                                reloadDevice().Name,
+                                                currentDevice().Name,
                                                 _displayList.Count));
 
 			// Replays each entry's stored text under its element [0], in list order.

@@ -51,7 +51,7 @@ namespace SOLNOTEC.SDK.Platform
          // The base class receives Device; the private _device set next is what this class reads.
          Device = device;
 
-         reloadDevice (device);
+         setDevice (device);
 
          // Base is set before the relay helper, which is constructed with it.
          Base         = this;
@@ -136,7 +136,7 @@ namespace SOLNOTEC.SDK.Platform
          Settings.eatClick          = true;
 
          /** Establish the device for use. */
-         reloadDevice (new CPLLCSDKDeviceRelay (Base,  reloadDevice ()));
+         setRelay (new CPLLCSDKDeviceRelay (Base,  currentDevice ()));
 
          /**
 			*  The system will now dynamically configure the
@@ -159,12 +159,12 @@ namespace SOLNOTEC.SDK.Platform
         /// <summary>
         /// Returns the current relay device, which updateDevice may have replaced.
         /// </summary>
-        private SOLNOTECRelayDevice reloadDevice()
+        private SOLNOTECRelayDevice currentDevice()
         {
             return _device;
         }
 
-        private void reloadDevice(SOLNOTECRelayDevice value)
+        private void setDevice(SOLNOTECRelayDevice value)
         {
             _device = value;
         }
@@ -183,7 +183,7 @@ namespace SOLNOTEC.SDK.Platform
             return _sdkDevice;
         }
 
-        private void reloadDevice(CPLLCSDKDeviceRelay value)
+        private void setRelay(CPLLCSDKDeviceRelay value)
         {
             _sdkDevice = value;
         }
@@ -200,7 +200,7 @@ namespace SOLNOTEC.SDK.Platform
         public override string ToString()
         {
             // Uses the current _device's name.
-            return @"CPLLCSDKPairedZone - " + reloadDevice().Name;
+            return @"CPLLCSDKPairedZone - " + currentDevice().Name;
         }
 
 
@@ -216,11 +216,11 @@ namespace SOLNOTEC.SDK.Platform
 			// Logs the outgoing device before storing the new one. The cast throws
 			// InvalidCastException for a non-relay device. Device and the helper follow the new
 			// device, as the constructor sets them.
-			onConsole?.Invoke (@"CPLLCSDKZone::" + reloadDevice().Name + " - Device is restoring from saved configuration...");
+			onConsole?.Invoke (@"CPLLCSDKZone::" + currentDevice().Name + " - Device is restoring from saved configuration...");
 
-			reloadDevice((SOLNOTECRelayDevice) device);
+			setDevice((SOLNOTECRelayDevice) device);
 			Device = device;
-			reloadDevice (new CPLLCSDKDeviceRelay (Base,  reloadDevice ()));
+			setRelay (new CPLLCSDKDeviceRelay (Base,  currentDevice ()));
 
 			}
 
@@ -231,11 +231,11 @@ namespace SOLNOTEC.SDK.Platform
          {
          onConsole?.Invoke(String.Format(@"[{0}-{1}] Device Link! - {2}",
                                                 @"CPLLCSDKPairedZone",
-                                                reloadDevice().Name,
+                                                currentDevice().Name,
                                                 isTesting));
 
          // _name follows the current device on each Link.
-         _name = reloadDevice().Name;
+         _name = currentDevice().Name;
 
 
          // Console and exception handlers reach the helper before its Link runs; an exception from
@@ -253,7 +253,7 @@ namespace SOLNOTEC.SDK.Platform
       {
          onConsole?.Invoke(String.Format(@"[{0}-{1}] Configuration - {2} for Id {3}",
                                                    @"CPLLCSDKPairedZone",
-                                                   reloadDevice().Name,
+                                                   currentDevice().Name,
 
                                                    action,
                                                    stepId));
@@ -292,9 +292,9 @@ namespace SOLNOTEC.SDK.Platform
             onEnd();
 
             // Polling starts last, and only when the device reports hasPolling.
-            if (reloadDevice().hasPolling)
+            if (currentDevice().hasPolling)
                {
-               reloadDevice().pollingUpdate ();
+               currentDevice().pollingUpdate ();
                }
 
             }
