@@ -184,7 +184,7 @@ namespace SOLNOTEC.License
             // The display handler is attached once, so later turn-ons keep the existing one.
             if (Logger.displayMessage == null)
             {
-                Logger.displayMessage = flagChange;
+                Logger.displayMessage = displayMessage;
             }
         }
         private void flagException(string name, Exception e)
@@ -202,7 +202,7 @@ namespace SOLNOTEC.License
             onException?.Invoke(m, e);
         }
 
-        private void flagChange(string m)
+        private void displayMessage(string m)
         {
             CrestronConsole.PrintLine($"{module} {m}");
         }

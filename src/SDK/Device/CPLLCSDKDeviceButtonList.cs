@@ -53,10 +53,10 @@ namespace SOLNOTEC.SDK.Device
         /// <summary>
         /// The device, the owner and the owner's settings, for a derived core's list.
         /// </summary>
-        protected SOLNOTECListButtonsDevice cla() { return this.device; }
+        protected SOLNOTECListButtonsDevice getDevice() { return this.device; }
 
-        protected ICPLLCOwner gro() { return this.owner; }
+        protected ICPLLCOwner getOwner() { return this.owner; }
 
-        protected CPLLCSDKExtensionSettings grp() { return this.owner.Settings; }
+        protected CPLLCSDKExtensionSettings getSettings() { return this.owner.Settings; }
     }
 }

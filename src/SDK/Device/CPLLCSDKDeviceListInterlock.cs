@@ -16,9 +16,9 @@ namespace SOLNOTEC.SDK.Device
     protected override CPLLCSDKExtensionUIButtonList newList(string item, int number)
     {
       if (onConsole != null)
-        onConsole(string.Format("CPLLCSDKDeviceListInterlock.newList device = {0} item = {1} number ={2}", (object) cla().Name,
-          (object) item, (object) number));
-      return new CPLLCSDKExtensionUIListInterlock(gro(), grp().coverType, 100, item, number);
+        onConsole(string.Format("CPLLCSDKDeviceListInterlock.newList device = {0} item = {1} number ={2}", getDevice().Name,
+          item, number));
+      return new CPLLCSDKExtensionUIListInterlock(getOwner(), getSettings().coverType, 100, item, number);
     }
 
     public string Current
@@ -36,7 +36,7 @@ namespace SOLNOTEC.SDK.Device
     public void setMode(string mode)
     {
       if (onConsole != null)
-        onConsole("CPLLCSDKDeviceListInterlock.setMode device = " + cla().Name + " mode =" + mode);
+        onConsole("CPLLCSDKDeviceListInterlock.setMode device = " + getDevice().Name + " mode =" + mode);
       (_list as CPLLCSDKExtensionUIListInterlock)?.setMode(mode);
     }
   }

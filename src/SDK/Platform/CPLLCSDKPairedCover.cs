@@ -71,9 +71,8 @@ namespace SOLNOTEC.SDK.Platform
             Settings.hasOpen = true;
 
             // Only a SOLNOTECCoverDevice reports a category; any other tri-state device is treated
-            // as a shade. The cast through object lets the as-test compile between these static
-            // types.
-            if ((((object)device as SOLNOTECCoverDevice)?.Category ?? SOLNOTECCoverCat.shade) == SOLNOTECCoverCat.curtain)
+            // as a shade.
+            if (((device as SOLNOTECCoverDevice)?.Category ?? SOLNOTECCoverCat.shade) == SOLNOTECCoverCat.curtain)
             {
                 Settings.coverType = "Curtain";
                 Settings.uiTitle = "Curtain Drapery";
