@@ -41,7 +41,7 @@ namespace SOLNOTEC.Support {
             int rem = count % 64;          // trailing bytes of the message
 
             // Full chunks are transformed straight from the source buffer - never copied.
-            for (int chunk = 0; chunk < count64; chunk++) pad(h, w, data, offset + chunk * 64);
+            for (int chunk = 0; chunk < count64; chunk++) transform(h, w, data, offset + chunk * 64);
 
             // Pad the trailing bytes (FIPS 180-1 section 5.2): a 0x80 terminator, zero fill, then the
             // 64-bit message length in bits - in the final chunk, or a second one when they don't all fit.
@@ -54,7 +54,7 @@ namespace SOLNOTEC.Support {
             // The bit count goes big-endian into the last 8 bytes of the tail; the bytes in
             // between stay zero.
             for (int b = 0; b < 8; b++) tail[tail.Length - 1 - b] = (byte)(bitCount >> (8 * b));
-            for (int chunk = 0; chunk < tail.Length; chunk += 64) pad(h, w, tail, chunk);
+            for (int chunk = 0; chunk < tail.Length; chunk += 64) transform(h, w, tail, chunk);
 
             // Serialize the five words big-endian for the 20-byte digest.
             byte[] digest = new byte[20];
@@ -102,8 +102,8 @@ namespace SOLNOTEC.Support {
         }
 
         // Transform one 64-byte chunk (FIPS 180-1) into 'h': 'w' is the caller's per-message scratch.
-        private static void pad(uint[] h, uint[] w, byte[] data, int at) {
-            if (onConsole != null) onConsole("SHA1.pad(at:" + at + ")");
+        private static void transform(uint[] h, uint[] w, byte[] data, int at) {
+            if (onConsole != null) onConsole("SHA1.transform(at:" + at + ")");
             int t;
             for (t = 0; t < 16; t++) {
                 int i = at + t * 4;

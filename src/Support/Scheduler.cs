@@ -147,9 +147,8 @@ namespace SOLNOTEC.Support {
                     generation++;
                     // Only events still in the future are armed; past ones are counted.
                     upcoming.Clear();
-                    int due;
                     DateTime now = DateTime.UtcNow;
-                    due = 0;
+                    int due = 0;
                     foreach (SOLNOTECScheduleEvent ev in pending) {
                         // An event exactly at 'now' counts as due and is not armed; it stays in
                         // 'pending'.
