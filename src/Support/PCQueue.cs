@@ -21,30 +21,15 @@ namespace SOLNOTEC.Support
             ThreadPriority priority = ThreadPriority.Normal,
             int max = 100)
         {
-            this.Name = name;
+            this.name = name;
             // At most max items wait. Enqueue blocks when full, and TryEnqueue returns false.
-            this.Items = new BlockingCollection<T>(max);
-            this.Worker = new Thread(new ThreadStart(this.Run))
+            this.items = new BlockingCollection<T>(max);
+            this.worker = new Thread(new ThreadStart(this.Run))
             {
                 IsBackground = true,
                 Priority = priority,
             };
-            this.Worker.Start();
-        }
-        private string Name
-        {
-            get => this.name;
-            set => this.name = value;
-        }
-        private Thread Worker
-        {
-            get => this.worker;
-            set => this.worker = value;
-        }
-        private BlockingCollection<T> Items
-        {
-            get => this.items;
-            set => this.items = value;
+            this.worker.Start();
         }
         /// <summary>
         /// CompleteAdding lets the worker finish items already queued and then exit. The join waits
@@ -54,9 +39,9 @@ namespace SOLNOTEC.Support
         {
             try
             {
-                if (this.Items.IsAddingCompleted) { return; }
-                this.Items.CompleteAdding();
-                if (join && !ReferenceEquals(Thread.CurrentThread, this.Worker)) { this.Worker?.Join(1000); }
+                if (this.items.IsAddingCompleted) { return; }
+                this.items.CompleteAdding();
+                if (join && !ReferenceEquals(Thread.CurrentThread, this.worker)) { this.worker?.Join(1000); }
             }
             catch (Exception) { }
         }
@@ -66,13 +51,13 @@ namespace SOLNOTEC.Support
         public bool TryTake(out T item)
         {
             item = default(T);
-            try { return this.Items.TryTake(out item, 0); }
+            try { return this.items.TryTake(out item, 0); }
             catch (Exception) { return false; }
         }
         public void Clear()
         {
-            try { while (this.Items.TryTake(out _, 0)) { /* drain */ } }
-            catch (Exception e) { this.onException?.Invoke("PCQueue(" + this.Name + ") Clear()", e); }
+            try { while (this.items.TryTake(out _, 0)) { /* drain */ } }
+            catch (Exception e) { this.onException?.Invoke("PCQueue(" + this.name + ") Clear()", e); }
         }
         /// <summary>
         /// Blocks while the queue is full. After Stop the item is dropped.
@@ -81,44 +66,44 @@ namespace SOLNOTEC.Support
         {
             try
             {
-                this.onConsole?.Invoke($"PCQueue({this.Name}) Enqueue({item})");
-                this.Items.Add(item);
+                this.onConsole?.Invoke($"PCQueue({this.name}) Enqueue({item})");
+                this.items.Add(item);
             }
             catch (InvalidOperationException) { /* stopped, drop */ }
-            catch (Exception e) { this.onException?.Invoke("PCQueue(" + this.Name + ") Enqueue()", e); }
+            catch (Exception e) { this.onException?.Invoke("PCQueue(" + this.name + ") Enqueue()", e); }
         }
         public bool TryEnqueue(T item)
         {
             try
             {
                 // Logging happens only after the item is accepted, so a full queue logs nothing.
-                if (!this.Items.TryAdd(item, 0)) { return false; }
-                this.onConsole?.Invoke($"PCQueue({this.Name}) Enqueue({item})");
+                if (!this.items.TryAdd(item, 0)) { return false; }
+                this.onConsole?.Invoke($"PCQueue({this.name}) Enqueue({item})");
                 return true;
             }
             catch (InvalidOperationException) { return false; /* stopped, drop */ }
             catch (Exception e)
             {
-                this.onException?.Invoke("PCQueue(" + this.Name + ") Enqueue()", e);
+                this.onException?.Invoke("PCQueue(" + this.name + ") Enqueue()", e);
                 return false;
             }
         }
         private void Run()
         {
-            this.onConsole?.Invoke("PCQueue(" + this.Name + ") worker started");
+            this.onConsole?.Invoke("PCQueue(" + this.name + ") worker started");
             SOLNOTECPolling.ambient = this.ambient;
             try
             {
-                foreach (T item in this.Items.GetConsumingEnumerable())
+                foreach (T item in this.items.GetConsumingEnumerable())
                 {
                     // An exception from one item is reported and the worker moves on to the next.
                     try { this.onDequeued?.Invoke(item); }
-                    catch (Exception e) { this.onException?.Invoke("PCQueue(" + this.Name + ") onDequeued()", e); }
+                    catch (Exception e) { this.onException?.Invoke("PCQueue(" + this.name + ") onDequeued()", e); }
                 }
             }
             catch (ObjectDisposedException) { /* stopped and disposed */ }
-            catch (Exception e) { this.onException?.Invoke("PCQueue(" + this.Name + ") worker fault", e); }
-            this.onConsole?.Invoke("PCQueue(" + this.Name + ") worker exited");
+            catch (Exception e) { this.onException?.Invoke("PCQueue(" + this.name + ") worker fault", e); }
+            this.onConsole?.Invoke("PCQueue(" + this.name + ") worker exited");
         }
         /// <summary>
         /// Stop waits up to 1 s before the collection is disposed. A worker still running then ends
@@ -126,7 +111,7 @@ namespace SOLNOTEC.Support
         /// </summary>
         public void Dispose()
         {
-            try { this.Stop(); this.Items.Dispose(); }
+            try { this.Stop(); this.items.Dispose(); }
             catch (Exception) { }
         }
     }
